@@ -1,0 +1,6 @@
+namespace QuaviNia.TaldeTia.ScheduledTask.Localization
+{
+    public class ScheduledTaskResource
+    {
+    }
+}

@@ -1,0 +1,29 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using QuaviNia.TaldeTia.ScheduledTask.BackGroundTask;
+using Volo.Abp;
+using Volo.Abp.Modularity;
+
+namespace QuaviNia.TaldeTia.ScheduledTask
+{
+    [DependsOn(typeof(ScheduledTaskApplicationContractsModule))]
+    public class ScheduledTaskApplicationModule : AbpModule
+    {
+        public override void ConfigureServices(ServiceConfigurationContext context)
+        {
+            context.Services.AddDbContext<ScheduledTaskDbContext>((serviceProvider, options) =>
+                options.UseSqlite(serviceProvider.GetRequiredService<IConfiguration>().GetConnectionString("ScheduledTask")));
+            context.Services.AddHttpClient();
+            context.Services.AddHostedService<TaskScheduleWorker>();
+        }
+
+        public override void OnApplicationInitialization(ApplicationInitializationContext context)
+        {
+            using (var scope = context.ServiceProvider.CreateScope())
+            {
+                scope.ServiceProvider.GetRequiredService<ScheduledTaskDbContext>().Database.EnsureCreated();
+            }
+        }
+    }
+}
