@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 using Volo.Abp.Application.Dtos;
 
 namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
@@ -17,5 +18,25 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 
     public class JobsPageResponseDto : JobsDto
     {
+    }
+}
+
+namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Host.Dtos
+{
+    public class JobsCreateRequestDto
+    {
+        [Required]
+        public string Name { get; set; }
+        [Required]
+        public string Url { get; set; }
+    }
+
+    public class JobsUpdateRequestDto : JobsCreateRequestDto
+    {
+    }
+
+    public class JobsCreateResponseDto
+    {
+        public Guid Id { get; set; }
     }
 }

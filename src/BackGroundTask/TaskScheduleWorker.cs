@@ -29,16 +29,18 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
                 var now = DateTime.UtcNow;
                 using (var scope = _serviceScopeFactory.CreateScope())
                 {
-                    var tasks = await scope.ServiceProvider.GetRequiredService<ScheduledTaskDbContext>().Tasks.Where(t => !t.IsPaused).ToListAsync().ConfigureAwait(false);
-                    foreach (var task in tasks.Where(t => CronExpression.Parse(t.Cron, CronFormat.IncludeSeconds).GetNextOccurrence(lastCheck) <= now))
+                    foreach (var task in await scope.ServiceProvider.GetRequiredService<ScheduledTaskDbContext>().Tasks.Where(t => !t.IsPaused).ToListAsync().ConfigureAwait(false))
                     {
                         try
                         {
-                            await scope.ServiceProvider.GetRequiredService<ITasksAdminAppService>().ExecuteJobAsync(task.Id).ConfigureAwait(false);
+                            if (CronExpression.Parse(task.Cron, CronFormat.IncludeSeconds).GetNextOccurrence(lastCheck) <= now)
+                            {
+                                await scope.ServiceProvider.GetRequiredService<ITasksAdminAppService>().ExecuteJobAsync(task.Id).ConfigureAwait(false);
+                            }
                         }
                         catch (Exception exception)
                         {
-                            _logger.LogWarning(exception, "Task {TaskId} could not run.", task.Id);
+                            _logger.LogError(exception, "Task {Id} could not run.", task.Id);
                         }
                     }
                 }

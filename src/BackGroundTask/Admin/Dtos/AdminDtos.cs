@@ -6,6 +6,36 @@ using Volo.Abp.Application.Dtos;
 
 namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
 {
+    public class TaskGroupsPageRequestDto : PagedResultRequestDto
+    {
+        public string Name { get; set; }
+    }
+
+    public class TaskGroupsDto
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class TaskGroupsPageResponseDto : TaskGroupsDto
+    {
+    }
+
+    public class TaskGroupsCreateRequestDto
+    {
+        [Required]
+        public string Name { get; set; }
+    }
+
+    public class TaskGroupsUpdateRequestDto : TaskGroupsCreateRequestDto
+    {
+    }
+
+    public class TaskGroupsCreateResponseDto
+    {
+        public Guid Id { get; set; }
+    }
+
     public class TasksPageRequestDto : PagedResultRequestDto
     {
         public Guid? GroupId { get; set; }
@@ -31,13 +61,10 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
         public string Name { get; set; }
         public Guid JobId { get; set; }
         public Guid GroupId { get; set; }
-
-        /// <summary>
-        /// Six fields with seconds, in UTC, such as <c>0/5 * * * * ?</c>.
-        /// </summary>
         [Required]
         public string Cron { get; set; }
 
+        /* Six fields with seconds, such as 0/5 * * * * ?, in UTC. */
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
             if (!CronExpression.TryParse(Cron, CronFormat.IncludeSeconds, out _))
@@ -54,5 +81,19 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
     public class TasksCreateResponseDto
     {
         public Guid Id { get; set; }
+    }
+
+    public class TaskLogsPageRequestDto : PagedResultRequestDto
+    {
+        public Guid? TaskId { get; set; }
+    }
+
+    public class TaskLogsPageResponseDto
+    {
+        public Guid Id { get; set; }
+        public Guid TaskId { get; set; }
+        public bool IsSuccess { get; set; }
+        public string Message { get; set; }
+        public DateTime CreationTime { get; set; }
     }
 }
