@@ -1,10 +1,14 @@
-// Stand-ins for the ABP packages that no registry here serves (Volo.Abp.AspNetCore.Mvc with ABP's
-// permission policies, Volo.Abp.Localization, Volo.Abp.UI, Volo.Abp.Ddd): only the members this module calls.
+// Stand-ins for what no registry here serves, with only the members this module calls: the ABP packages
+// Volo.Abp.AspNetCore.Mvc (with ABP's permission policies), Volo.Abp.Localization, Volo.Abp.UI and
+// Volo.Abp.Ddd, and the sign-in server, whose place a `Permissions` request header takes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Security.Claims;
+using System.Text.Encodings.Web;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ApplicationModels;
@@ -13,6 +17,7 @@ using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.AspNetCore.Mvc.Routing;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Modularity;
@@ -24,19 +29,22 @@ namespace Volo.Abp.AspNetCore.Mvc
         protected Type LocalizationResource { get; set; }
     }
 
-    public class AbpAspNetCoreMvcModule : AbpModule, IActionModelConvention, IAsyncActionFilter
+    public class AbpAspNetCoreMvcModule : AbpModule
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
             context.Services.ExecutePreConfiguredActions(context.Services.AddControllers(options =>
             {
-                options.Conventions.Add(this);
-                options.Filters.Add(this);
+                options.Conventions.Add(new AbpServiceConvention());
+                options.Filters.Add<AbpExceptionFilter>();
             }));
             context.Services.AddSingleton<IAuthorizationPolicyProvider, AbpPermissionPolicyProvider>();
         }
+    }
 
-        /* Complex parameters of POST and PUT actions are read from the JSON body. */
+    /* Complex parameters of POST and PUT actions are read from the JSON body. */
+    public class AbpServiceConvention : IActionModelConvention
+    {
         public void Apply(ActionModel action)
         {
             if (action.Attributes.OfType<IActionHttpMethodProvider>().SelectMany(a => a.HttpMethods).Any(m => m == "POST" || m == "PUT"))
@@ -47,8 +55,11 @@ namespace Volo.Abp.AspNetCore.Mvc
                 }
             }
         }
+    }
 
-        /* Invalid input is a 400; an entity that is not found, a 404. */
+    /* Invalid input is a 400; an entity that is not found, a 404. */
+    public class AbpExceptionFilter : IAsyncActionFilter
+    {
         public async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
         {
             if (!context.ModelState.IsValid)
@@ -68,8 +79,6 @@ namespace Volo.Abp.AspNetCore.Mvc
     /* A policy name is a permission that the caller must hold as a claim. */
     public class AbpPermissionPolicyProvider : DefaultAuthorizationPolicyProvider
     {
-        public const string PermissionClaimType = "Permission";
-
         public AbpPermissionPolicyProvider(IOptions<AuthorizationOptions> options) : base(options)
         {
         }
@@ -77,7 +86,28 @@ namespace Volo.Abp.AspNetCore.Mvc
         public override async Task<AuthorizationPolicy> GetPolicyAsync(string policyName)
         {
             return await base.GetPolicyAsync(policyName).ConfigureAwait(false)
-                ?? new AuthorizationPolicyBuilder().RequireClaim(PermissionClaimType, policyName).Build();
+                ?? new AuthorizationPolicyBuilder().RequireClaim(PermissionsHeaderAuthenticationHandler.SchemeName, policyName).Build();
+        }
+    }
+
+    /* The sign-in server's stand-in: each name in the comma-separated header is a granted permission. */
+    public class PermissionsHeaderAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
+    {
+        public const string SchemeName = "Permissions";
+
+        public PermissionsHeaderAuthenticationHandler(IOptionsMonitor<AuthenticationSchemeOptions> options, ILoggerFactory logger, UrlEncoder encoder)
+            : base(options, logger, encoder)
+        {
+        }
+
+        protected override Task<AuthenticateResult> HandleAuthenticateAsync()
+        {
+            if (!Request.Headers.TryGetValue(SchemeName, out var permissions))
+            {
+                return Task.FromResult(AuthenticateResult.NoResult());
+            }
+            var identity = new ClaimsIdentity(permissions.ToString().Split(',').Select(p => new Claim(SchemeName, p.Trim())), SchemeName);
+            return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), SchemeName)));
         }
     }
 }
@@ -117,7 +147,7 @@ namespace Volo.Abp.Localization
         }
     }
 
-    /* The base resource types whose texts this resource falls back to. */
+    /* The base resources whose texts this resource falls back to. */
     public class LocalizationResource : List<Type>
     {
         public LocalizationResource AddBaseTypes(params Type[] types)

@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using QuaviNia.TaldeTia.ScheduledTask;
-using Volo.Abp.AspNetCore.Authentication;
+using Volo.Abp.AspNetCore.Mvc;
 using Volo.Abp.Modularity;
 
 var builder = WebApplication.CreateBuilder(args);

@@ -4,9 +4,27 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Domain.Entities;
+using QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos;
 
 namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 {
+    /* An entity has exactly its DTOs' fields, so a read hands it on as its DTO. */
+    public class Jobs : JobsPageResponseDto
+    {
+    }
+
+    public class TaskGroups : TaskGroupsPageResponseDto
+    {
+    }
+
+    public class Tasks : TasksPageResponseDto
+    {
+    }
+
+    public class TaskLogs : TaskLogsPageResponseDto
+    {
+    }
+
     public class ScheduledTaskDbContext : DbContext
     {
         public DbSet<Jobs> Jobs { get; set; }
@@ -23,10 +41,10 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
             return await FindAsync<TEntity>(id).ConfigureAwait(false) ?? throw new EntityNotFoundException(typeof(TEntity), id);
         }
 
-        /* Copies the input's fields of the same names onto the entity, adds it if new, saves it and returns its id. */
-        public async Task<Guid> SaveAsync<TEntity>(TEntity entity, object input) where TEntity : class
+        /* Adds an entity, or with an id updates that one, from the input's fields of the same names. */
+        public async Task<Guid> SaveAsync<TEntity>(Guid? id, object input) where TEntity : class, new()
         {
-            var entry = Entry(entity).State == EntityState.Detached ? Add(entity) : Entry(entity);
+            var entry = id == null ? Add(new TEntity()) : Entry(await GetAsync<TEntity>(id.Value).ConfigureAwait(false));
             entry.CurrentValues.SetValues(input);
             await SaveChangesAsync().ConfigureAwait(false);
             return (Guid)entry.Property("Id").CurrentValue;

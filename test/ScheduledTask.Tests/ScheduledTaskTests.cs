@@ -12,47 +12,42 @@ using Xunit;
 
 namespace QuaviNia.TaldeTia.ScheduledTask.Tests
 {
-    public class ScheduledTaskFactory : WebApplicationFactory<Program>
+    public class ScheduledTaskTests : IClassFixture<WebApplicationFactory<Program>>
     {
-        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        private const string Admin = "ScheduledTask.Host.Jobs,ScheduledTask.Host.Jobs.Create,ScheduledTask.Admin.Jobs,ScheduledTask.Admin.TaskGroups,"
+            + "ScheduledTask.Admin.TaskGroups.Create,ScheduledTask.Admin.TaskGroups.Update,ScheduledTask.Admin.Tasks,ScheduledTask.Admin.Tasks.Create,"
+            + "ScheduledTask.Admin.Tasks.Update,ScheduledTask.Admin.TaskLogs";
+        private readonly HttpClient _client;
+        public ScheduledTaskTests(WebApplicationFactory<Program> factory)
         {
-            builder.UseSetting("ConnectionStrings:ScheduledTask", $"Data Source={Path.GetTempPath()}{Guid.NewGuid()}.db");
-        }
-    }
-
-    public class ScheduledTaskTests : IClassFixture<ScheduledTaskFactory>
-    {
-        private readonly ScheduledTaskFactory _factory;
-        private readonly HttpClient _admin;
-        public ScheduledTaskTests(ScheduledTaskFactory factory)
-        {
-            _factory = factory;
-            _admin = Client("Host.Jobs,Host.Jobs.Create,Admin.Jobs,Admin.TaskGroups,Admin.TaskGroups.Create,Admin.TaskGroups.Update,Admin.Tasks,Admin.Tasks.Create,Admin.Tasks.Update,Admin.TaskLogs");
+            var database = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+            _client = factory.WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:ScheduledTask", "Data Source=" + database)).CreateClient();
         }
 
-        private HttpClient Client(string permissions)
+        /* Sends a request as a caller holding the given permissions; answers "status body". */
+        private async Task<string> CallAsync(string route, object body = null, string method = null, string permissions = Admin)
         {
-            var client = _factory.CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri("http://localhost/api/scheduled-task/") });
-            client.DefaultRequestHeaders.Add("Permissions", "ScheduledTask." + permissions.Replace(",", ",ScheduledTask."));
-            return client;
+            var request = new HttpRequestMessage(new HttpMethod(method ?? (body == null ? "GET" : "POST")), "api/scheduled-task/" + route);
+            request.Content = body == null ? null : JsonContent.Create(body);
+            if (permissions != null)
+            {
+                request.Headers.Add("Permissions", permissions);
+            }
+            var response = await _client.SendAsync(request);
+            return $"{(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}";
         }
 
-        private static async Task<Guid> CreateAsync(HttpClient client, string route, object body)
+        private async Task<Guid> CreateAsync(string route, object body, string permissions = Admin)
         {
-            var response = await client.PostAsJsonAsync(route, body);
-            response.EnsureSuccessStatusCode();
-            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetGuid();
-        }
-
-        private async Task<int> CountAsync(string route)
-        {
-            return (await _admin.GetFromJsonAsync<JsonElement>(route)).GetProperty("totalCount").GetInt32();
+            var answer = await CallAsync(route, body, null, permissions);
+            Assert.StartsWith("200", answer);
+            return JsonDocument.Parse(answer.Substring(4)).RootElement.GetProperty("id").GetGuid();
         }
 
         private async Task<Guid> CreateTaskAsync(int port, string cron = "0 0 0 1 1 ?", Guid groupId = default)
         {
-            var jobId = await CreateAsync(_admin, "host/jobs", new { name = "job", url = $"http://127.0.0.1:{port}/" });
-            return await CreateAsync(_admin, "admin/tasks", new { name = "task", jobId, groupId, cron });
+            var jobId = await CreateAsync("host/jobs", new { name = "job", url = $"http://127.0.0.1:{port}/" });
+            return await CreateAsync("admin/tasks", new { name = "task", jobId, groupId, cron });
         }
 
         private static int ClosedPort()
@@ -64,14 +59,20 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
             return port;
         }
 
-        /* Polls a task's log count until it passes the given one, for at most a minute. */
+        private async Task<int> CountLogsAsync(Guid taskId)
+        {
+            var answer = await CallAsync($"task-logs/page?TaskId={taskId}".Insert(0, "admin/"));
+            return JsonDocument.Parse(answer.Substring(4)).RootElement.GetProperty("totalCount").GetInt32();
+        }
+
+        /* Polls the task's log count until it passes the given one, for at most a minute. */
         private async Task<int> WaitForRunsAsync(Guid taskId, int after)
         {
             var count = after;
             for (var tries = 0; count <= after && tries < 300; tries++)
             {
                 await Task.Delay(200);
-                count = await CountAsync($"admin/task-logs/page?TaskId={taskId}");
+                count = await CountLogsAsync(taskId);
             }
             Assert.True(count > after, "no run within a minute");
             return count;
@@ -80,41 +81,39 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         [Fact]
         public async Task HostManagesJobsThatAdminReads()
         {
-            var host = Client("Host.Jobs,Host.Jobs.Create,Host.Jobs.Update,Host.Jobs.Delete");
-            await CreateAsync(host, "host/jobs", new { name = "other", url = "u" });
-            var id = await CreateAsync(host, "host/jobs", new { name = "nightly", url = "u" });
-            Assert.Equal(1, await CountAsync("host/jobs/page?Name=night"));
-            (await host.PutAsJsonAsync($"host/jobs/{id}", new { name = "weekly", url = "v" })).EnsureSuccessStatusCode();
-            Assert.Contains("\"url\":\"v\"", await host.GetStringAsync($"host/jobs/{id}"));
-            Assert.Contains("\"name\":\"weekly\"", await _admin.GetStringAsync($"admin/jobs/{id}"));
-            Assert.Contains($"{id}", await _admin.GetStringAsync("admin/jobs/page?Name=week"));
-            (await host.DeleteAsync($"host/jobs/{id}")).EnsureSuccessStatusCode();
-            Assert.Equal(HttpStatusCode.NotFound, (await _admin.GetAsync($"admin/jobs/{id}")).StatusCode);
+            const string host = "ScheduledTask.Host.Jobs,ScheduledTask.Host.Jobs.Create,ScheduledTask.Host.Jobs.Update,ScheduledTask.Host.Jobs.Delete";
+            await CreateAsync("host/jobs", new { name = "other", url = "u" }, host);
+            var id = await CreateAsync("host/jobs", new { name = "nightly", url = "u" }, host);
+            Assert.StartsWith("200 {\"totalCount\":1,", await CallAsync("host/jobs/page?Name=night", permissions: host));
+            Assert.StartsWith("200", await CallAsync($"host/jobs/{id}", new { name = "weekly", url = "v" }, "PUT", host));
+            Assert.Contains("\"url\":\"v\"", await CallAsync($"host/jobs/{id}", permissions: host));
+            Assert.Contains("\"name\":\"weekly\"", await CallAsync($"admin/jobs/{id}"));
+            Assert.Contains($"{id}", await CallAsync("admin/jobs/page?Name=week"));
+            Assert.StartsWith("200", await CallAsync($"host/jobs/{id}", null, "DELETE", host));
+            Assert.StartsWith("404", await CallAsync($"admin/jobs/{id}"));
         }
 
         [Fact]
         public async Task RejectsWhatThePoliciesAndInputRulesForbid()
         {
-            Assert.Equal(HttpStatusCode.Unauthorized, (await _factory.CreateClient().GetAsync("api/scheduled-task/host/jobs/page")).StatusCode);
-            var reader = Client("Host.Jobs");
-            Assert.Equal(HttpStatusCode.OK, (await reader.GetAsync("host/jobs/page")).StatusCode);
-            Assert.Equal(HttpStatusCode.Forbidden, (await reader.PostAsJsonAsync("host/jobs", new { name = "x", url = "u" })).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, (await _admin.PostAsJsonAsync("host/jobs", new { name = "", url = "u" })).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, (await _admin.PostAsJsonAsync("admin/tasks", new { name = "x", cron = "0 0 0 * *" })).StatusCode);
+            Assert.StartsWith("401", await CallAsync("host/jobs/page", permissions: null));
+            Assert.StartsWith("200", await CallAsync("host/jobs/page", permissions: "ScheduledTask.Host.Jobs"));
+            Assert.StartsWith("403", await CallAsync("host/jobs", new { name = "x", url = "u" }, permissions: "ScheduledTask.Host.Jobs"));
+            Assert.StartsWith("400", await CallAsync("host/jobs", new { name = "", url = "u" }));
+            Assert.StartsWith("400", await CallAsync("admin/tasks", new { name = "x", cron = "0 0 0 * *" }));
         }
 
         [Fact]
         public async Task TaskGroupsRoundTripAndListTheirTasks()
         {
-            var id = await CreateAsync(_admin, "admin/task-groups", new { name = "reports" });
-            (await _admin.PutAsJsonAsync($"admin/task-groups/{id}", new { name = "billing" })).EnsureSuccessStatusCode();
-            Assert.Equal(1, await CountAsync("admin/task-groups/page?Name=bill"));
+            var id = await CreateAsync("admin/task-groups", new { name = "reports" });
+            Assert.StartsWith("200", await CallAsync($"admin/task-groups/{id}", new { name = "billing" }, "PUT"));
+            Assert.StartsWith("200 {\"totalCount\":1,", await CallAsync("admin/task-groups/page?Name=bill"));
             var taskId = await CreateTaskAsync(1, groupId: id);
             await CreateTaskAsync(1);
-            Assert.Equal(1, await CountAsync($"admin/tasks/page?GroupId={id}"));
-            Assert.Contains($"{taskId}", await _admin.GetStringAsync($"admin/tasks/page?GroupId={id}"));
-            (await Client("Admin.TaskGroups,Admin.TaskGroups.Delete").DeleteAsync($"admin/task-groups/{id}")).EnsureSuccessStatusCode();
-            Assert.Equal(HttpStatusCode.NotFound, (await _admin.GetAsync($"admin/task-groups/{id}")).StatusCode);
+            Assert.StartsWith($"200 {{\"totalCount\":1,\"items\":[{{\"id\":\"{taskId}\"", await CallAsync($"admin/tasks/page?GroupId={id}"));
+            Assert.StartsWith("200", await CallAsync($"admin/task-groups/{id}", null, "DELETE", "ScheduledTask.Admin.TaskGroups,ScheduledTask.Admin.TaskGroups.Delete"));
+            Assert.StartsWith("404", await CallAsync($"admin/task-groups/{id}"));
         }
 
         [Fact]
@@ -133,9 +132,9 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
             });
             foreach (var (taskId, log) in new[] { (await CreateTaskAsync(port), "true,\"message\":\"200 OK\""), (await CreateTaskAsync(ClosedPort()), "false") })
             {
-                (await _admin.GetAsync($"admin/tasks/start/{taskId}")).EnsureSuccessStatusCode();
-                var logs = await _admin.GetStringAsync($"admin/task-logs/page?TaskId={taskId}");
-                Assert.StartsWith("{\"totalCount\":1,", logs);
+                Assert.StartsWith("200", await CallAsync($"admin/tasks/start/{taskId}"));
+                var logs = await CallAsync($"admin/task-logs/page?TaskId={taskId}");
+                Assert.StartsWith("200 {\"totalCount\":1,", logs);
                 Assert.Contains("\"isSuccess\":" + log, logs);
             }
         }
@@ -145,12 +144,12 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         {
             var id = await CreateTaskAsync(ClosedPort(), "* * * * * ?");
             await WaitForRunsAsync(id, 1);
-            (await _admin.GetAsync($"admin/tasks/pause/{id}")).EnsureSuccessStatusCode();
+            Assert.StartsWith("200", await CallAsync($"admin/tasks/pause/{id}"));
             await Task.Delay(1500);
-            var paused = await CountAsync($"admin/task-logs/page?TaskId={id}");
+            var paused = await CountLogsAsync(id);
             await Task.Delay(2500);
-            Assert.Equal(paused, await CountAsync($"admin/task-logs/page?TaskId={id}"));
-            (await _admin.GetAsync($"admin/tasks/resume/{id}")).EnsureSuccessStatusCode();
+            Assert.Equal(paused, await CountLogsAsync(id));
+            Assert.StartsWith("200", await CallAsync($"admin/tasks/resume/{id}"));
             await WaitForRunsAsync(id, paused);
         }
     }
