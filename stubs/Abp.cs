@@ -1,6 +1,5 @@
-// Stand-ins for what no registry here serves, with only the members this module calls: the ABP packages
-// Volo.Abp.AspNetCore.Mvc (with ABP's permission policies), Volo.Abp.Localization, Volo.Abp.UI and
-// Volo.Abp.Ddd, and the sign-in server, whose place a `Permissions` request header takes.
+// Stand-ins, with only the members this module calls, for what no registry here serves: ABP's packages
+// Volo.Abp.AspNetCore.Mvc (with ABP's permission policies), .Localization, .UI and .Ddd, and the sign-in server.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,22 +28,20 @@ namespace Volo.Abp.AspNetCore.Mvc
         protected Type LocalizationResource { get; set; }
     }
 
-    public class AbpAspNetCoreMvcModule : AbpModule
+    /* Binds complex parameters of POST and PUT actions from the JSON body; answers 400 for invalid input and
+       404 for an entity not found. */
+    public class AbpAspNetCoreMvcModule : AbpModule, IActionModelConvention, IAsyncActionFilter
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
             context.Services.ExecutePreConfiguredActions(context.Services.AddControllers(options =>
             {
-                options.Conventions.Add(new AbpServiceConvention());
-                options.Filters.Add<AbpExceptionFilter>();
+                options.Conventions.Add(this);
+                options.Filters.Add(this);
             }));
             context.Services.AddSingleton<IAuthorizationPolicyProvider, AbpPermissionPolicyProvider>();
         }
-    }
 
-    /* Complex parameters of POST and PUT actions are read from the JSON body. */
-    public class AbpServiceConvention : IActionModelConvention
-    {
         public void Apply(ActionModel action)
         {
             if (action.Attributes.OfType<IActionHttpMethodProvider>().SelectMany(a => a.HttpMethods).Any(m => m == "POST" || m == "PUT"))
@@ -55,11 +52,7 @@ namespace Volo.Abp.AspNetCore.Mvc
                 }
             }
         }
-    }
 
-    /* Invalid input is a 400; an entity that is not found, a 404. */
-    public class AbpExceptionFilter : IAsyncActionFilter
-    {
         public async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
         {
             if (!context.ModelState.IsValid)
@@ -76,7 +69,7 @@ namespace Volo.Abp.AspNetCore.Mvc
         }
     }
 
-    /* A policy name is a permission that the caller must hold as a claim. */
+    /* A policy name is a permission that the caller must hold. */
     public class AbpPermissionPolicyProvider : DefaultAuthorizationPolicyProvider
     {
         public AbpPermissionPolicyProvider(IOptions<AuthorizationOptions> options) : base(options)
@@ -90,7 +83,7 @@ namespace Volo.Abp.AspNetCore.Mvc
         }
     }
 
-    /* The sign-in server's stand-in: each name in the comma-separated header is a granted permission. */
+    /* The sign-in server's stand-in: the caller holds the permissions that its comma-separated header names. */
     public class PermissionsHeaderAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
     {
         public const string SchemeName = "Permissions";
@@ -137,17 +130,16 @@ namespace Volo.Abp.Localization
     {
         public LocalizationResource Add<TResource>()
         {
-            Add(typeof(TResource), new LocalizationResource());
-            return this[typeof(TResource)];
+            return this[typeof(TResource)] = new LocalizationResource();
         }
 
         public LocalizationResource Get<TResource>()
         {
-            return TryGetValue(typeof(TResource), out var resource) ? resource : throw new AbpException("No localization resource " + typeof(TResource));
+            return TryGetValue(typeof(TResource), out var resource) ? resource : throw new AbpException("No resource " + typeof(TResource));
         }
     }
 
-    /* The base resources whose texts this resource falls back to. */
+    /* The base resources that this resource falls back to. */
     public class LocalizationResource : List<Type>
     {
         public LocalizationResource AddBaseTypes(params Type[] types)
@@ -167,22 +159,21 @@ namespace Localization.Resources.AbpUi
 
 namespace Volo.Abp.Application.Dtos
 {
-    public class PagedResultDto<T>
+    public class EntityDto<TKey>
     {
-        public long TotalCount { get; set; }
-        public IReadOnlyList<T> Items { get; set; }
-
-        public PagedResultDto(long totalCount, IReadOnlyList<T> items)
-        {
-            TotalCount = totalCount;
-            Items = items;
-        }
+        public TKey Id { get; set; }
     }
 
     public class PagedResultRequestDto
     {
         public int SkipCount { get; set; }
         public int MaxResultCount { get; set; } = 10;
+    }
+
+    public class PagedResultDto<T>
+    {
+        public long TotalCount { get; set; }
+        public IReadOnlyList<T> Items { get; set; }
     }
 }
 

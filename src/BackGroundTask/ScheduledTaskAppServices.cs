@@ -1,89 +1,118 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
+using Cronos;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.DependencyInjection;
+using Volo.Abp.Domain.Entities;
 using QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos;
 using QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Host.Dtos;
 
 namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 {
+    /* Page, detail, create, update and delete of one entity, whose DTOs carry its fields. */
+    public abstract class ScheduledTaskAppService<TEntity, TDto, TPageResponseDto, TCreateResponseDto>
+        where TEntity : class, TPageResponseDto, new() where TPageResponseDto : TDto where TCreateResponseDto : EntityDto<Guid>, new()
+    {
+        protected readonly ScheduledTaskDbContext DbContext;
+        protected ScheduledTaskAppService(ScheduledTaskDbContext dbContext)
+        {
+            DbContext = dbContext;
+        }
+
+        protected async Task<T> GetAsync<T>(Guid id) where T : class
+        {
+            return await DbContext.FindAsync<T>(id).ConfigureAwait(false) ?? throw new EntityNotFoundException(typeof(T), id);
+        }
+
+        protected async Task<PagedResultDto<TPageResponseDto>> GetPageAsync(IQueryable<TEntity> query, PagedResultRequestDto input)
+        {
+            var items = await query.Skip(input.SkipCount).Take(input.MaxResultCount).ToListAsync().ConfigureAwait(false);
+            return new PagedResultDto<TPageResponseDto> { TotalCount = await query.LongCountAsync().ConfigureAwait(false), Items = items.ToList<TPageResponseDto>() };
+        }
+
+        /* Adds an entity, or with an id updates that one, from the input's fields of the same names. */
+        protected async Task<TCreateResponseDto> SaveAsync(Guid? id, object input)
+        {
+            var entry = id == null ? DbContext.Add(new TEntity()) : DbContext.Entry(await GetAsync<TEntity>(id.Value).ConfigureAwait(false));
+            entry.CurrentValues.SetValues(input);
+            await DbContext.SaveChangesAsync().ConfigureAwait(false);
+            return new TCreateResponseDto { Id = (Guid)entry.Property("Id").CurrentValue };
+        }
+
+        public async Task<TDto> SelectAsync(Guid id)
+        {
+            return await GetAsync<TEntity>(id).ConfigureAwait(false);
+        }
+
+        public async Task DeleteAsync(Guid id)
+        {
+            DbContext.Remove(await GetAsync<TEntity>(id).ConfigureAwait(false));
+            await DbContext.SaveChangesAsync().ConfigureAwait(false);
+        }
+    }
+
     [ExposeServices(typeof(IJobsHostAppService), typeof(IJobsAdminAppService))]
-    public class JobsHostAppService : IJobsHostAppService, ITransientDependency
+    public class JobsHostAppService : ScheduledTaskAppService<Jobs, JobsDto, JobsPageResponseDto, JobsCreateResponseDto>, IJobsHostAppService, ITransientDependency
     {
-        private readonly ScheduledTaskDbContext _dbContext;
-        public JobsHostAppService(ScheduledTaskDbContext dbContext)
+        public JobsHostAppService(ScheduledTaskDbContext dbContext) : base(dbContext)
         {
-            _dbContext = dbContext;
         }
 
-        public async Task<PagedResultDto<JobsPageResponseDto>> GetPageAsync(JobsPageRequestDto input) =>
-            await _dbContext.GetPageAsync<Jobs, JobsPageResponseDto>(_dbContext.Jobs.Where(j => input.Name == null || j.Name.Contains(input.Name)), input).ConfigureAwait(false);
+        public Task<PagedResultDto<JobsPageResponseDto>> GetPageAsync(JobsPageRequestDto input) =>
+            GetPageAsync(DbContext.Jobs.Where(j => input.Name == null || j.Name.Contains(input.Name)), input);
 
-        public async Task<JobsCreateResponseDto> InsertAsync(JobsCreateRequestDto input) =>
-            new JobsCreateResponseDto { Id = await _dbContext.SaveAsync<Jobs>(null, input).ConfigureAwait(false) };
+        public Task<JobsCreateResponseDto> InsertAsync(JobsCreateRequestDto input) => SaveAsync(null, input);
 
-        public async Task<JobsCreateResponseDto> UpdateAsync(Guid id, JobsUpdateRequestDto input) =>
-            new JobsCreateResponseDto { Id = await _dbContext.SaveAsync<Jobs>(id, input).ConfigureAwait(false) };
-
-        public async Task<JobsDto> SelectAsync(Guid id) => await _dbContext.GetAsync<Jobs>(id).ConfigureAwait(false);
-
-        public async Task DeleteAsync(Guid id) => await _dbContext.DeleteAsync<Jobs>(id).ConfigureAwait(false);
+        public Task<JobsCreateResponseDto> UpdateAsync(Guid id, JobsUpdateRequestDto input) => SaveAsync(id, input);
     }
 
-    public class TaskGroupsAdminAppService : ITaskGroupsAdminAppService, ITransientDependency
+    public class TaskGroupsAdminAppService : ScheduledTaskAppService<TaskGroups, TaskGroupsDto, TaskGroupsPageResponseDto, TaskGroupsCreateResponseDto>, ITaskGroupsAdminAppService, ITransientDependency
     {
-        private readonly ScheduledTaskDbContext _dbContext;
-        public TaskGroupsAdminAppService(ScheduledTaskDbContext dbContext)
+        public TaskGroupsAdminAppService(ScheduledTaskDbContext dbContext) : base(dbContext)
         {
-            _dbContext = dbContext;
         }
 
-        public async Task<PagedResultDto<TaskGroupsPageResponseDto>> GetPageAsync(TaskGroupsPageRequestDto input) =>
-            await _dbContext.GetPageAsync<TaskGroups, TaskGroupsPageResponseDto>(_dbContext.TaskGroups.Where(g => input.Name == null || g.Name.Contains(input.Name)), input).ConfigureAwait(false);
+        public Task<PagedResultDto<TaskGroupsPageResponseDto>> GetPageAsync(TaskGroupsPageRequestDto input) =>
+            GetPageAsync(DbContext.TaskGroups.Where(g => input.Name == null || g.Name.Contains(input.Name)), input);
 
-        public async Task<TaskGroupsCreateResponseDto> InsertAsync(TaskGroupsCreateRequestDto input) =>
-            new TaskGroupsCreateResponseDto { Id = await _dbContext.SaveAsync<TaskGroups>(null, input).ConfigureAwait(false) };
+        public Task<TaskGroupsCreateResponseDto> InsertAsync(TaskGroupsCreateRequestDto input) => SaveAsync(null, input);
 
-        public async Task<TaskGroupsCreateResponseDto> UpdateAsync(Guid id, TaskGroupsUpdateRequestDto input) =>
-            new TaskGroupsCreateResponseDto { Id = await _dbContext.SaveAsync<TaskGroups>(id, input).ConfigureAwait(false) };
-
-        public async Task<TaskGroupsDto> SelectAsync(Guid id) => await _dbContext.GetAsync<TaskGroups>(id).ConfigureAwait(false);
-
-        public async Task DeleteAsync(Guid id) => await _dbContext.DeleteAsync<TaskGroups>(id).ConfigureAwait(false);
+        public Task<TaskGroupsCreateResponseDto> UpdateAsync(Guid id, TaskGroupsUpdateRequestDto input) => SaveAsync(id, input);
     }
 
-    public class TasksAdminAppService : ITasksAdminAppService, ITransientDependency
+    public class TasksAdminAppService : ScheduledTaskAppService<Tasks, TasksDto, TasksPageResponseDto, TasksCreateResponseDto>, ITasksAdminAppService, ITransientDependency
     {
-        private readonly ScheduledTaskDbContext _dbContext;
         private readonly IHttpClientFactory _httpClientFactory;
-        public TasksAdminAppService(ScheduledTaskDbContext dbContext, IHttpClientFactory httpClientFactory)
+        public TasksAdminAppService(ScheduledTaskDbContext dbContext, IHttpClientFactory httpClientFactory) : base(dbContext)
         {
-            _dbContext = dbContext;
             _httpClientFactory = httpClientFactory;
         }
 
-        public async Task<PagedResultDto<TasksPageResponseDto>> GetTaskPageAsync(TasksPageRequestDto input) =>
-            await _dbContext.GetPageAsync<Tasks, TasksPageResponseDto>(_dbContext.Tasks.Where(t => input.GroupId == null || t.GroupId == input.GroupId), input).ConfigureAwait(false);
+        public Task<PagedResultDto<TasksPageResponseDto>> GetTaskPageAsync(TasksPageRequestDto input) =>
+            GetPageAsync(DbContext.Tasks.Where(t => input.GroupId == null || t.GroupId == input.GroupId), input);
 
-        public async Task<TasksDto> GetTaskAsync(Guid id) => await _dbContext.GetAsync<Tasks>(id).ConfigureAwait(false);
+        public Task<TasksDto> GetTaskAsync(Guid id) => SelectAsync(id);
 
-        public async Task<TasksCreateResponseDto> InsertTaskAsync(TasksCreateRequestDto input) =>
-            new TasksCreateResponseDto { Id = await _dbContext.SaveAsync<Tasks>(null, input).ConfigureAwait(false) };
+        public Task<TasksCreateResponseDto> InsertTaskAsync(TasksCreateRequestDto input) => SaveAsync(null, input);
 
-        public async Task<TasksCreateResponseDto> UpdateTaskAsync(Guid id, TasksUpdateRequestDto input) =>
-            new TasksCreateResponseDto { Id = await _dbContext.SaveAsync<Tasks>(id, input).ConfigureAwait(false) };
+        public Task<TasksCreateResponseDto> UpdateTaskAsync(Guid id, TasksUpdateRequestDto input) => SaveAsync(id, input);
 
-        public async Task DeleteTaskAsync(Guid id) => await _dbContext.DeleteAsync<Tasks>(id).ConfigureAwait(false);
+        public Task DeleteTaskAsync(Guid id) => DeleteAsync(id);
 
-        /* Runs the task once: a GET of its job's URL, logged as one row whatever the answer. */
+        /* Runs the task once: a GET of its job's URL, logged as one row whatever the outcome. */
         public async Task ExecuteJobAsync(Guid id)
         {
-            var job = await _dbContext.GetAsync<Jobs>((await _dbContext.GetAsync<Tasks>(id).ConfigureAwait(false)).JobId).ConfigureAwait(false);
+            var task = await GetAsync<Tasks>(id).ConfigureAwait(false);
             var log = new TaskLogs { TaskId = id };
             try
             {
+                var job = await GetAsync<Jobs>(task.JobId).ConfigureAwait(false);
                 using (var response = await _httpClientFactory.CreateClient().GetAsync(job.Url).ConfigureAwait(false))
                 {
                     log.IsSuccess = response.IsSuccessStatusCode;
@@ -95,24 +124,59 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
                 log.Message = exception.Message;
             }
             log.CreationTime = DateTime.UtcNow;
-            _dbContext.TaskLogs.Add(log);
-            await _dbContext.SaveChangesAsync().ConfigureAwait(false);
+            DbContext.TaskLogs.Add(log);
+            await DbContext.SaveChangesAsync().ConfigureAwait(false);
         }
 
-        public async Task ResumeTaskAsync(Guid id) => await _dbContext.SaveAsync<Tasks>(id, new { IsPaused = false }).ConfigureAwait(false);
+        public Task ResumeTaskAsync(Guid id) => SaveAsync(id, new { IsPaused = false });
 
-        public async Task PauseTaskAsync(Guid id) => await _dbContext.SaveAsync<Tasks>(id, new { IsPaused = true }).ConfigureAwait(false);
+        public Task PauseTaskAsync(Guid id) => SaveAsync(id, new { IsPaused = true });
     }
 
-    public class TaskLogsAdminAppService : ITaskLogsAdminAppService, ITransientDependency
+    public class TaskLogsAdminAppService : ScheduledTaskAppService<TaskLogs, TaskLogsPageResponseDto, TaskLogsPageResponseDto, EntityDto<Guid>>, ITaskLogsAdminAppService, ITransientDependency
     {
-        private readonly ScheduledTaskDbContext _dbContext;
-        public TaskLogsAdminAppService(ScheduledTaskDbContext dbContext)
+        public TaskLogsAdminAppService(ScheduledTaskDbContext dbContext) : base(dbContext)
         {
-            _dbContext = dbContext;
         }
 
-        public async Task<PagedResultDto<TaskLogsPageResponseDto>> GetTaskLogsPageAsync(TaskLogsPageRequestDto input) =>
-            await _dbContext.GetPageAsync<TaskLogs, TaskLogsPageResponseDto>(_dbContext.TaskLogs.Where(l => input.TaskId == null || l.TaskId == input.TaskId).OrderByDescending(l => l.CreationTime), input).ConfigureAwait(false);
+        public Task<PagedResultDto<TaskLogsPageResponseDto>> GetTaskLogsPageAsync(TaskLogsPageRequestDto input) =>
+            GetPageAsync(DbContext.TaskLogs.Where(l => input.TaskId == null || l.TaskId == input.TaskId).OrderByDescending(l => l.CreationTime), input);
+    }
+
+    /* Once a second, runs each task that is not paused and whose cron fell due since the last check. */
+    public class TaskScheduleWorker : BackgroundService
+    {
+        private readonly IServiceScopeFactory _serviceScopeFactory;
+        public TaskScheduleWorker(IServiceScopeFactory serviceScopeFactory)
+        {
+            _serviceScopeFactory = serviceScopeFactory;
+        }
+
+        protected override async Task ExecuteAsync(CancellationToken stoppingToken)
+        {
+            for (var lastCheck = DateTime.UtcNow; !stoppingToken.IsCancellationRequested;)
+            {
+                await Task.Delay(1000, stoppingToken).ConfigureAwait(false);
+                var now = DateTime.UtcNow;
+                using (var scope = _serviceScopeFactory.CreateScope())
+                {
+                    foreach (var task in await scope.ServiceProvider.GetRequiredService<ScheduledTaskDbContext>().Tasks.Where(t => !t.IsPaused).ToListAsync().ConfigureAwait(false))
+                    {
+                        try
+                        {
+                            if (CronExpression.Parse(task.Cron, CronFormat.IncludeSeconds).GetNextOccurrence(lastCheck) <= now)
+                            {
+                                await scope.ServiceProvider.GetRequiredService<ITasksAdminAppService>().ExecuteJobAsync(task.Id).ConfigureAwait(false);
+                            }
+                        }
+                        catch (EntityNotFoundException)
+                        {
+                            // Deleted since the check.
+                        }
+                    }
+                }
+                lastCheck = now;
+            }
+        }
     }
 }

@@ -53,9 +53,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         public string Name { get; set; }
     }
 
-    public class JobsDto
+    public class JobsDto : EntityDto<Guid>
     {
-        public Guid Id { get; set; }
         public string Name { get; set; }
         public string Url { get; set; }
     }
@@ -79,9 +78,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Host.Dtos
     {
     }
 
-    public class JobsCreateResponseDto
+    public class JobsCreateResponseDto : EntityDto<Guid>
     {
-        public Guid Id { get; set; }
     }
 }
 
@@ -92,9 +90,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
         public string Name { get; set; }
     }
 
-    public class TaskGroupsDto
+    public class TaskGroupsDto : EntityDto<Guid>
     {
-        public Guid Id { get; set; }
         public string Name { get; set; }
     }
 
@@ -112,9 +109,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
     {
     }
 
-    public class TaskGroupsCreateResponseDto
+    public class TaskGroupsCreateResponseDto : EntityDto<Guid>
     {
-        public Guid Id { get; set; }
     }
 
     public class TasksPageRequestDto : PagedResultRequestDto
@@ -122,9 +118,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
         public Guid? GroupId { get; set; }
     }
 
-    public class TasksDto
+    public class TasksDto : EntityDto<Guid>
     {
-        public Guid Id { get; set; }
         public string Name { get; set; }
         public Guid JobId { get; set; }
         public Guid GroupId { get; set; }
@@ -159,9 +154,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
     {
     }
 
-    public class TasksCreateResponseDto
+    public class TasksCreateResponseDto : EntityDto<Guid>
     {
-        public Guid Id { get; set; }
     }
 
     public class TaskLogsPageRequestDto : PagedResultRequestDto
@@ -169,9 +163,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
         public Guid? TaskId { get; set; }
     }
 
-    public class TaskLogsPageResponseDto
+    public class TaskLogsPageResponseDto : EntityDto<Guid>
     {
-        public Guid Id { get; set; }
         public Guid TaskId { get; set; }
         public bool IsSuccess { get; set; }
         public string Message { get; set; }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -12,145 +11,123 @@ using Xunit;
 
 namespace QuaviNia.TaldeTia.ScheduledTask.Tests
 {
-    public class ScheduledTaskTests : IClassFixture<WebApplicationFactory<Program>>
+    public class ScheduledTaskTests
     {
-        private const string Admin = "ScheduledTask.Host.Jobs,ScheduledTask.Host.Jobs.Create,ScheduledTask.Admin.Jobs,ScheduledTask.Admin.TaskGroups,"
-            + "ScheduledTask.Admin.TaskGroups.Create,ScheduledTask.Admin.TaskGroups.Update,ScheduledTask.Admin.Tasks,ScheduledTask.Admin.Tasks.Create,"
-            + "ScheduledTask.Admin.Tasks.Update,ScheduledTask.Admin.TaskLogs";
-        private readonly HttpClient _client;
-        public ScheduledTaskTests(WebApplicationFactory<Program> factory)
-        {
-            var database = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-            _client = factory.WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:ScheduledTask", "Data Source=" + database)).CreateClient();
-        }
+        private const string All = "ScheduledTask.Host.Jobs,ScheduledTask.Host.Jobs.Create,ScheduledTask.Host.Jobs.Update,ScheduledTask.Host.Jobs.Delete,"
+            + "ScheduledTask.Admin.Jobs,ScheduledTask.Admin.TaskGroups,ScheduledTask.Admin.TaskGroups.Create,ScheduledTask.Admin.TaskGroups.Update,"
+            + "ScheduledTask.Admin.TaskGroups.Delete,ScheduledTask.Admin.Tasks,ScheduledTask.Admin.Tasks.Create,ScheduledTask.Admin.Tasks.Update,ScheduledTask.Admin.TaskLogs";
+        private readonly HttpClient _client = new WebApplicationFactory<Program>()
+            .WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:ScheduledTask", "Data Source=" + Path.GetTempFileName())).CreateClient();
 
-        /* Sends a request as a caller holding the given permissions; answers "status body". */
-        private async Task<string> CallAsync(string route, object body = null, string method = null, string permissions = Admin)
+        /* Calls a route holding the given permissions, checks the status and returns the body's JSON text. */
+        private async Task<string> CallAsync(string route, object body = null, string method = null, int status = 200, string permissions = All)
         {
             var request = new HttpRequestMessage(new HttpMethod(method ?? (body == null ? "GET" : "POST")), "api/scheduled-task/" + route);
             request.Content = body == null ? null : JsonContent.Create(body);
-            if (permissions != null)
-            {
-                request.Headers.Add("Permissions", permissions);
-            }
+            request.Headers.TryAddWithoutValidation("Permissions", permissions);
             var response = await _client.SendAsync(request);
-            return $"{(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}";
+            Assert.Equal(status, (int)response.StatusCode);
+            return await response.Content.ReadAsStringAsync();
         }
 
-        private async Task<Guid> CreateAsync(string route, object body, string permissions = Admin)
+        private async Task<string> CreateAsync(string route, object body)
         {
-            var answer = await CallAsync(route, body, null, permissions);
-            Assert.StartsWith("200", answer);
-            return JsonDocument.Parse(answer.Substring(4)).RootElement.GetProperty("id").GetGuid();
+            return JsonDocument.Parse(await CallAsync(route, body)).RootElement.GetProperty("id").GetString();
         }
 
-        private async Task<Guid> CreateTaskAsync(int port, string cron = "0 0 0 1 1 ?", Guid groupId = default)
+        private async Task<string> CreateTaskAsync(int port, string cron = "0 0 0 1 1 ?", string groupId = null)
         {
             var jobId = await CreateAsync("host/jobs", new { name = "job", url = $"http://127.0.0.1:{port}/" });
-            return await CreateAsync("admin/tasks", new { name = "task", jobId, groupId, cron });
+            return await CreateAsync("admin/tasks", new { name = "task", jobId, groupId = groupId ?? jobId, cron });
         }
 
-        private static int ClosedPort()
+        /* Polls until the task has run more than the given number of times, for a minute at most. */
+        private async Task<int> RunsAsync(string taskId, int after = -1)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private async Task<int> CountLogsAsync(Guid taskId)
-        {
-            var answer = await CallAsync($"task-logs/page?TaskId={taskId}".Insert(0, "admin/"));
-            return JsonDocument.Parse(answer.Substring(4)).RootElement.GetProperty("totalCount").GetInt32();
-        }
-
-        /* Polls the task's log count until it passes the given one, for at most a minute. */
-        private async Task<int> WaitForRunsAsync(Guid taskId, int after)
-        {
-            var count = after;
-            for (var tries = 0; count <= after && tries < 300; tries++)
+            for (var tries = 0; ; tries++)
             {
+                var runs = JsonDocument.Parse(await CallAsync($"admin/task-logs/page?TaskId={taskId}")).RootElement.GetProperty("totalCount").GetInt32();
+                if (runs > after || tries == 300)
+                {
+                    return runs;
+                }
                 await Task.Delay(200);
-                count = await CountLogsAsync(taskId);
             }
-            Assert.True(count > after, "no run within a minute");
-            return count;
         }
 
         [Fact]
         public async Task HostManagesJobsThatAdminReads()
         {
-            const string host = "ScheduledTask.Host.Jobs,ScheduledTask.Host.Jobs.Create,ScheduledTask.Host.Jobs.Update,ScheduledTask.Host.Jobs.Delete";
-            await CreateAsync("host/jobs", new { name = "other", url = "u" }, host);
-            var id = await CreateAsync("host/jobs", new { name = "nightly", url = "u" }, host);
-            Assert.StartsWith("200 {\"totalCount\":1,", await CallAsync("host/jobs/page?Name=night", permissions: host));
-            Assert.StartsWith("200", await CallAsync($"host/jobs/{id}", new { name = "weekly", url = "v" }, "PUT", host));
-            Assert.Contains("\"url\":\"v\"", await CallAsync($"host/jobs/{id}", permissions: host));
-            Assert.Contains("\"name\":\"weekly\"", await CallAsync($"admin/jobs/{id}"));
-            Assert.Contains($"{id}", await CallAsync("admin/jobs/page?Name=week"));
-            Assert.StartsWith("200", await CallAsync($"host/jobs/{id}", null, "DELETE", host));
-            Assert.StartsWith("404", await CallAsync($"admin/jobs/{id}"));
+            await CreateAsync("host/jobs", new { name = "other", url = "u" });
+            var id = await CreateAsync("host/jobs", new { name = "nightly", url = "u" });
+            await CallAsync($"host/jobs/{id}", new { name = "weekly", url = "v" }, "PUT");
+            Assert.Contains($"{{\"totalCount\":1,\"items\":[{{\"name\":\"weekly\",\"url\":\"v\",\"id\":\"{id}\"}}]}}", await CallAsync("host/jobs/page?Name=week"));
+            Assert.Equal(await CallAsync($"host/jobs/{id}"), await CallAsync($"admin/jobs/{id}"));
+            Assert.Contains(id, await CallAsync("admin/jobs/page?Name=week"));
+            await CallAsync($"host/jobs/{id}", null, "DELETE");
+            await CallAsync($"admin/jobs/{id}", status: 404);
         }
 
         [Fact]
         public async Task RejectsWhatThePoliciesAndInputRulesForbid()
         {
-            Assert.StartsWith("401", await CallAsync("host/jobs/page", permissions: null));
-            Assert.StartsWith("200", await CallAsync("host/jobs/page", permissions: "ScheduledTask.Host.Jobs"));
-            Assert.StartsWith("403", await CallAsync("host/jobs", new { name = "x", url = "u" }, permissions: "ScheduledTask.Host.Jobs"));
-            Assert.StartsWith("400", await CallAsync("host/jobs", new { name = "", url = "u" }));
-            Assert.StartsWith("400", await CallAsync("admin/tasks", new { name = "x", cron = "0 0 0 * *" }));
+            await CallAsync("host/jobs/page", status: 401, permissions: null);
+            await CallAsync("host/jobs/page", permissions: "ScheduledTask.Host.Jobs");
+            await CallAsync("host/jobs", new { name = "x", url = "u" }, status: 403, permissions: "ScheduledTask.Host.Jobs");
+            await CallAsync("host/jobs", new { name = "", url = "u" }, status: 400);
+            await CallAsync("admin/tasks", new { name = "x", cron = "0 0 0 * *" }, status: 400);
         }
 
         [Fact]
         public async Task TaskGroupsRoundTripAndListTheirTasks()
         {
             var id = await CreateAsync("admin/task-groups", new { name = "reports" });
-            Assert.StartsWith("200", await CallAsync($"admin/task-groups/{id}", new { name = "billing" }, "PUT"));
-            Assert.StartsWith("200 {\"totalCount\":1,", await CallAsync("admin/task-groups/page?Name=bill"));
+            await CallAsync($"admin/task-groups/{id}", new { name = "billing" }, "PUT");
+            Assert.Contains($"{{\"totalCount\":1,\"items\":[{{\"name\":\"billing\",\"id\":\"{id}\"}}]}}", await CallAsync("admin/task-groups/page?Name=bill"));
             var taskId = await CreateTaskAsync(1, groupId: id);
             await CreateTaskAsync(1);
-            Assert.StartsWith($"200 {{\"totalCount\":1,\"items\":[{{\"id\":\"{taskId}\"", await CallAsync($"admin/tasks/page?GroupId={id}"));
-            Assert.StartsWith("200", await CallAsync($"admin/task-groups/{id}", null, "DELETE", "ScheduledTask.Admin.TaskGroups,ScheduledTask.Admin.TaskGroups.Delete"));
-            Assert.StartsWith("404", await CallAsync($"admin/task-groups/{id}"));
+            Assert.Contains($"{{\"totalCount\":1,\"items\":[{{\"name\":\"task\",\"jobId\":", await CallAsync($"admin/tasks/page?GroupId={id}"));
+            Assert.Contains($"\"id\":\"{taskId}\"", await CallAsync($"admin/tasks/page?GroupId={id}"));
+            await CallAsync($"admin/task-groups/{id}", null, "DELETE");
+            await CallAsync($"admin/task-groups/{id}", status: 404);
         }
 
         [Fact]
         public async Task RunNowLogsTheAnswerOrTheError()
         {
-            var port = ClosedPort();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add($"http://127.0.0.1:{closedPort}/");
+            server.Start();
             _ = Task.Run(async () =>
             {
                 while (true)
                 {
-                    (await listener.GetContextAsync()).Response.Close();
+                    (await server.GetContextAsync()).Response.Close();
                 }
             });
-            foreach (var (taskId, log) in new[] { (await CreateTaskAsync(port), "true,\"message\":\"200 OK\""), (await CreateTaskAsync(ClosedPort()), "false") })
+            foreach (var (taskId, log) in new[] { (await CreateTaskAsync(closedPort), "true,\"message\":\"200 OK\""), (await CreateTaskAsync(1), "false") })
             {
-                Assert.StartsWith("200", await CallAsync($"admin/tasks/start/{taskId}"));
-                var logs = await CallAsync($"admin/task-logs/page?TaskId={taskId}");
-                Assert.StartsWith("200 {\"totalCount\":1,", logs);
-                Assert.Contains("\"isSuccess\":" + log, logs);
+                await CallAsync($"admin/tasks/start/{taskId}");
+                Assert.StartsWith($"{{\"totalCount\":1,\"items\":[{{\"taskId\":\"{taskId}\",\"isSuccess\":{log}", await CallAsync($"admin/task-logs/page?TaskId={taskId}"));
             }
         }
 
         [Fact]
         public async Task ScheduleRunsTasksUntilPausedAndAgainOnceResumed()
         {
-            var id = await CreateTaskAsync(ClosedPort(), "* * * * * ?");
-            await WaitForRunsAsync(id, 1);
-            Assert.StartsWith("200", await CallAsync($"admin/tasks/pause/{id}"));
+            var id = await CreateTaskAsync(1, "* * * * * ?");
+            Assert.True(await RunsAsync(id, 1) > 1);
+            await CallAsync($"admin/tasks/pause/{id}");
             await Task.Delay(1500);
-            var paused = await CountLogsAsync(id);
+            var paused = await RunsAsync(id);
             await Task.Delay(2500);
-            Assert.Equal(paused, await CountLogsAsync(id));
-            Assert.StartsWith("200", await CallAsync($"admin/tasks/resume/{id}"));
-            await WaitForRunsAsync(id, paused);
+            Assert.Equal(paused, await RunsAsync(id));
+            await CallAsync($"admin/tasks/resume/{id}");
+            Assert.True(await RunsAsync(id, paused) > paused);
         }
     }
 }
