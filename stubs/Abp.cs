@@ -28,8 +28,7 @@ namespace Volo.Abp.AspNetCore.Mvc
         protected Type LocalizationResource { get; set; }
     }
 
-    /* Binds complex parameters of POST and PUT actions from the JSON body; answers 400 for invalid input and
-       404 for an entity not found. */
+    /* Reads complex parameters of POST and PUT from the body; answers 400 for bad input, 404 for no entity. */
     public class AbpAspNetCoreMvcModule : AbpModule, IActionModelConvention, IAsyncActionFilter
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
@@ -69,7 +68,6 @@ namespace Volo.Abp.AspNetCore.Mvc
         }
     }
 
-    /* A policy name is a permission that the caller must hold. */
     public class AbpPermissionPolicyProvider : DefaultAuthorizationPolicyProvider
     {
         public AbpPermissionPolicyProvider(IOptions<AuthorizationOptions> options) : base(options)
@@ -83,7 +81,7 @@ namespace Volo.Abp.AspNetCore.Mvc
         }
     }
 
-    /* The sign-in server's stand-in: the caller holds the permissions that its comma-separated header names. */
+    /* The sign-in server's stand-in: the header names the caller's permissions. */
     public class PermissionsHeaderAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
     {
         public const string SchemeName = "Permissions";
@@ -139,7 +137,6 @@ namespace Volo.Abp.Localization
         }
     }
 
-    /* The base resources that this resource falls back to. */
     public class LocalizationResource : List<Type>
     {
         public LocalizationResource AddBaseTypes(params Type[] types)
@@ -152,9 +149,7 @@ namespace Volo.Abp.Localization
 
 namespace Localization.Resources.AbpUi
 {
-    public class AbpUiResource
-    {
-    }
+    public class AbpUiResource { }
 }
 
 namespace Volo.Abp.Application.Dtos

@@ -15,7 +15,6 @@ using QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Host.Dtos;
 
 namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 {
-    /* Page, detail, create, update and delete of one entity, whose DTOs carry its fields. */
     public abstract class ScheduledTaskAppService<TEntity, TDto, TPageResponseDto, TCreateResponseDto>
         where TEntity : class, TPageResponseDto, new() where TPageResponseDto : TDto where TCreateResponseDto : EntityDto<Guid>, new()
     {
@@ -36,7 +35,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
             return new PagedResultDto<TPageResponseDto> { TotalCount = await query.LongCountAsync().ConfigureAwait(false), Items = items.ToList<TPageResponseDto>() };
         }
 
-        /* Adds an entity, or with an id updates that one, from the input's fields of the same names. */
+        /* Adds an entity, or updates the one with the id, from the input's fields of the same names. */
         protected async Task<TCreateResponseDto> SaveAsync(Guid? id, object input)
         {
             var entry = id == null ? DbContext.Add(new TEntity()) : DbContext.Entry(await GetAsync<TEntity>(id.Value).ConfigureAwait(false));
@@ -105,7 +104,6 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 
         public Task DeleteTaskAsync(Guid id) => DeleteAsync(id);
 
-        /* Runs the task once: a GET of its job's URL, logged as one row whatever the outcome. */
         public async Task ExecuteJobAsync(Guid id)
         {
             var task = await GetAsync<Tasks>(id).ConfigureAwait(false);
@@ -143,7 +141,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
             GetPageAsync(DbContext.TaskLogs.Where(l => input.TaskId == null || l.TaskId == input.TaskId).OrderByDescending(l => l.CreationTime), input);
     }
 
-    /* Once a second, runs each task that is not paused and whose cron fell due since the last check. */
+    /* Once a second, runs each unpaused task whose cron fell due since the last check. */
     public class TaskScheduleWorker : BackgroundService
     {
         private readonly IServiceScopeFactory _serviceScopeFactory;
@@ -171,7 +169,6 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
                         }
                         catch (EntityNotFoundException)
                         {
-                            // Deleted since the check.
                         }
                     }
                 }

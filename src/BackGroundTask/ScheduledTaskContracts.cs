@@ -59,9 +59,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         public string Url { get; set; }
     }
 
-    public class JobsPageResponseDto : JobsDto
-    {
-    }
+    public class JobsPageResponseDto : JobsDto { }
 }
 
 namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Host.Dtos
@@ -74,13 +72,9 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Host.Dtos
         public string Url { get; set; }
     }
 
-    public class JobsUpdateRequestDto : JobsCreateRequestDto
-    {
-    }
+    public class JobsUpdateRequestDto : JobsCreateRequestDto { }
 
-    public class JobsCreateResponseDto : EntityDto<Guid>
-    {
-    }
+    public class JobsCreateResponseDto : EntityDto<Guid> { }
 }
 
 namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
@@ -95,9 +89,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
         public string Name { get; set; }
     }
 
-    public class TaskGroupsPageResponseDto : TaskGroupsDto
-    {
-    }
+    public class TaskGroupsPageResponseDto : TaskGroupsDto { }
 
     public class TaskGroupsCreateRequestDto
     {
@@ -105,13 +97,9 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
         public string Name { get; set; }
     }
 
-    public class TaskGroupsUpdateRequestDto : TaskGroupsCreateRequestDto
-    {
-    }
+    public class TaskGroupsUpdateRequestDto : TaskGroupsCreateRequestDto { }
 
-    public class TaskGroupsCreateResponseDto : EntityDto<Guid>
-    {
-    }
+    public class TaskGroupsCreateResponseDto : EntityDto<Guid> { }
 
     public class TasksPageRequestDto : PagedResultRequestDto
     {
@@ -127,9 +115,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
         public bool IsPaused { get; set; }
     }
 
-    public class TasksPageResponseDto : TasksDto
-    {
-    }
+    public class TasksPageResponseDto : TasksDto { }
 
     public class TasksCreateRequestDto : IValidatableObject
     {
@@ -140,7 +126,6 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
         [Required]
         public string Cron { get; set; }
 
-        /* Six fields with seconds, such as 0/5 * * * * ?, in UTC. */
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
             if (!CronExpression.TryParse(Cron, CronFormat.IncludeSeconds, out _))
@@ -150,13 +135,9 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
         }
     }
 
-    public class TasksUpdateRequestDto : TasksCreateRequestDto
-    {
-    }
+    public class TasksUpdateRequestDto : TasksCreateRequestDto { }
 
-    public class TasksCreateResponseDto : EntityDto<Guid>
-    {
-    }
+    public class TasksCreateResponseDto : EntityDto<Guid> { }
 
     public class TaskLogsPageRequestDto : PagedResultRequestDto
     {

@@ -3,22 +3,14 @@ using QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos;
 
 namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 {
-    /* An entity has exactly its DTOs' fields, so a read hands it on as its DTO. */
-    public class Jobs : JobsPageResponseDto
-    {
-    }
+    /* An entity has its DTOs' fields, so a read hands it on as its DTO. */
+    public class Jobs : JobsPageResponseDto { }
 
-    public class TaskGroups : TaskGroupsPageResponseDto
-    {
-    }
+    public class TaskGroups : TaskGroupsPageResponseDto { }
 
-    public class Tasks : TasksPageResponseDto
-    {
-    }
+    public class Tasks : TasksPageResponseDto { }
 
-    public class TaskLogs : TaskLogsPageResponseDto
-    {
-    }
+    public class TaskLogs : TaskLogsPageResponseDto { }
 
     public class ScheduledTaskDbContext : DbContext
     {

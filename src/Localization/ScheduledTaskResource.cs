@@ -1,6 +1,4 @@
 namespace QuaviNia.TaldeTia.ScheduledTask.Localization
 {
-    public class ScheduledTaskResource
-    {
-    }
+    public class ScheduledTaskResource { }
 }

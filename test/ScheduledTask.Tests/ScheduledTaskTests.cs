@@ -2,7 +2,6 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
@@ -19,7 +18,6 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         private readonly HttpClient _client = new WebApplicationFactory<Program>()
             .WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:ScheduledTask", "Data Source=" + Path.GetTempFileName())).CreateClient();
 
-        /* Calls a route holding the given permissions, checks the status and returns the body's JSON text. */
         private async Task<string> CallAsync(string route, object body = null, string method = null, int status = 200, string permissions = All)
         {
             var request = new HttpRequestMessage(new HttpMethod(method ?? (body == null ? "GET" : "POST")), "api/scheduled-task/" + route);
@@ -35,9 +33,9 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
             return JsonDocument.Parse(await CallAsync(route, body)).RootElement.GetProperty("id").GetString();
         }
 
-        private async Task<string> CreateTaskAsync(int port, string cron = "0 0 0 1 1 ?", string groupId = null)
+        private async Task<string> CreateTaskAsync(string url, string cron = "0 0 0 1 1 ?", string groupId = null)
         {
-            var jobId = await CreateAsync("host/jobs", new { name = "job", url = $"http://127.0.0.1:{port}/" });
+            var jobId = await CreateAsync("host/jobs", new { name = "job", url });
             return await CreateAsync("admin/tasks", new { name = "task", jobId, groupId = groupId ?? jobId, cron });
         }
 
@@ -61,15 +59,15 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
             await CreateAsync("host/jobs", new { name = "other", url = "u" });
             var id = await CreateAsync("host/jobs", new { name = "nightly", url = "u" });
             await CallAsync($"host/jobs/{id}", new { name = "weekly", url = "v" }, "PUT");
-            Assert.Contains($"{{\"totalCount\":1,\"items\":[{{\"name\":\"weekly\",\"url\":\"v\",\"id\":\"{id}\"}}]}}", await CallAsync("host/jobs/page?Name=week"));
-            Assert.Equal(await CallAsync($"host/jobs/{id}"), await CallAsync($"admin/jobs/{id}"));
-            Assert.Contains(id, await CallAsync("admin/jobs/page?Name=week"));
+            var job = $"{{\"name\":\"weekly\",\"url\":\"v\",\"id\":\"{id}\"}}";
+            Assert.Equal($"{{\"totalCount\":1,\"items\":[{job}]}}", await CallAsync("admin/jobs/page?Name=week"));
+            Assert.Equal(job, await CallAsync($"admin/jobs/{id}"));
             await CallAsync($"host/jobs/{id}", null, "DELETE");
-            await CallAsync($"admin/jobs/{id}", status: 404);
+            await CallAsync($"host/jobs/{id}", status: 404);
         }
 
         [Fact]
-        public async Task RejectsWhatThePoliciesAndInputRulesForbid()
+        public async Task PoliciesAndInputRulesRefuse()
         {
             await CallAsync("host/jobs/page", status: 401, permissions: null);
             await CallAsync("host/jobs/page", permissions: "ScheduledTask.Host.Jobs");
@@ -83,11 +81,10 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         {
             var id = await CreateAsync("admin/task-groups", new { name = "reports" });
             await CallAsync($"admin/task-groups/{id}", new { name = "billing" }, "PUT");
-            Assert.Contains($"{{\"totalCount\":1,\"items\":[{{\"name\":\"billing\",\"id\":\"{id}\"}}]}}", await CallAsync("admin/task-groups/page?Name=bill"));
-            var taskId = await CreateTaskAsync(1, groupId: id);
-            await CreateTaskAsync(1);
-            Assert.Contains($"{{\"totalCount\":1,\"items\":[{{\"name\":\"task\",\"jobId\":", await CallAsync($"admin/tasks/page?GroupId={id}"));
-            Assert.Contains($"\"id\":\"{taskId}\"", await CallAsync($"admin/tasks/page?GroupId={id}"));
+            Assert.Equal($"{{\"totalCount\":1,\"items\":[{{\"name\":\"billing\",\"id\":\"{id}\"}}]}}", await CallAsync("admin/task-groups/page?Name=bill"));
+            var taskId = await CreateTaskAsync("u", groupId: id);
+            await CreateTaskAsync("u");
+            Assert.Matches($"\"totalCount\":1,.*\"id\":\"{taskId}\"", await CallAsync($"admin/tasks/page?GroupId={id}"));
             await CallAsync($"admin/task-groups/{id}", null, "DELETE");
             await CallAsync($"admin/task-groups/{id}", status: 404);
         }
@@ -95,12 +92,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         [Fact]
         public async Task RunNowLogsTheAnswerOrTheError()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
             var server = new HttpListener();
-            server.Prefixes.Add($"http://127.0.0.1:{closedPort}/");
+            server.Prefixes.Add("http://127.0.0.1:5071/");
             server.Start();
             _ = Task.Run(async () =>
             {
@@ -109,8 +102,9 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
                     (await server.GetContextAsync()).Response.Close();
                 }
             });
-            foreach (var (taskId, log) in new[] { (await CreateTaskAsync(closedPort), "true,\"message\":\"200 OK\""), (await CreateTaskAsync(1), "false") })
+            foreach (var (url, log) in new[] { ("http://127.0.0.1:5071/", "true,\"message\":\"200 OK\""), ("http://127.0.0.1:1/", "false") })
             {
+                var taskId = await CreateTaskAsync(url);
                 await CallAsync($"admin/tasks/start/{taskId}");
                 Assert.StartsWith($"{{\"totalCount\":1,\"items\":[{{\"taskId\":\"{taskId}\",\"isSuccess\":{log}", await CallAsync($"admin/task-logs/page?TaskId={taskId}"));
             }
@@ -119,7 +113,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         [Fact]
         public async Task ScheduleRunsTasksUntilPausedAndAgainOnceResumed()
         {
-            var id = await CreateTaskAsync(1, "* * * * * ?");
+            var id = await CreateTaskAsync("http://127.0.0.1:1/", "* * * * * ?");
             Assert.True(await RunsAsync(id, 1) > 1);
             await CallAsync($"admin/tasks/pause/{id}");
             await Task.Delay(1500);
