@@ -1,5 +1,5 @@
-// Stand-ins, with only the members this module calls, for what no registry here serves: ABP's packages
-// Volo.Abp.AspNetCore.Mvc (with ABP's permission policies), .Localization, .UI and .Ddd, and the sign-in server.
+// Stand-ins, with only the members called, for what no registry here serves: ABP's Volo.Abp.AspNetCore.Mvc
+// (with its permission policies), .Localization, .UI and .Ddd, and the sign-in server.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +28,7 @@ namespace Volo.Abp.AspNetCore.Mvc
         protected Type LocalizationResource { get; set; }
     }
 
-    /* Reads complex parameters of POST and PUT from the body; answers 400 for bad input, 404 for no entity. */
+    /* Reads POST and PUT complex parameters from the body; answers 400 for bad input, 404 for no entity. */
     public class AbpAspNetCoreMvcModule : AbpModule, IActionModelConvention, IAsyncActionFilter
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
@@ -133,7 +133,7 @@ namespace Volo.Abp.Localization
 
         public LocalizationResource Get<TResource>()
         {
-            return TryGetValue(typeof(TResource), out var resource) ? resource : throw new AbpException("No resource " + typeof(TResource));
+            return this[typeof(TResource)];
         }
     }
 
@@ -176,7 +176,7 @@ namespace Volo.Abp.Domain.Entities
 {
     public class EntityNotFoundException : AbpException
     {
-        public EntityNotFoundException(Type entityType, object id) : base($"There is no {entityType.Name} with id {id}.")
+        public EntityNotFoundException(Type entityType, object id) : base($"No {entityType.Name} {id}")
         {
         }
     }

@@ -15,6 +15,27 @@ using QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Host.Dtos;
 
 namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 {
+    /* An entity has its DTOs' fields, so a read hands it on as its DTO. */
+    public class Jobs : JobsPageResponseDto { }
+
+    public class TaskGroups : TaskGroupsPageResponseDto { }
+
+    public class Tasks : TasksPageResponseDto { }
+
+    public class TaskLogs : TaskLogsPageResponseDto { }
+
+    public class ScheduledTaskDbContext : DbContext
+    {
+        public DbSet<Jobs> Jobs { get; set; }
+        public DbSet<TaskGroups> TaskGroups { get; set; }
+        public DbSet<Tasks> Tasks { get; set; }
+        public DbSet<TaskLogs> TaskLogs { get; set; }
+
+        public ScheduledTaskDbContext(DbContextOptions<ScheduledTaskDbContext> options) : base(options)
+        {
+        }
+    }
+
     public abstract class ScheduledTaskAppService<TEntity, TDto, TPageResponseDto, TCreateResponseDto>
         where TEntity : class, TPageResponseDto, new() where TPageResponseDto : TDto where TCreateResponseDto : EntityDto<Guid>, new()
     {
@@ -35,7 +56,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
             return new PagedResultDto<TPageResponseDto> { TotalCount = await query.LongCountAsync().ConfigureAwait(false), Items = items.ToList<TPageResponseDto>() };
         }
 
-        /* Adds an entity, or updates the one with the id, from the input's fields of the same names. */
+        /* Adds an entity, or updates the one with the id, from the input's fields of those names. */
         protected async Task<TCreateResponseDto> SaveAsync(Guid? id, object input)
         {
             var entry = id == null ? DbContext.Add(new TEntity()) : DbContext.Entry(await GetAsync<TEntity>(id.Value).ConfigureAwait(false));

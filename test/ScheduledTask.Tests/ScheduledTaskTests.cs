@@ -12,39 +12,39 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
 {
     public class ScheduledTaskTests
     {
-        private const string All = "ScheduledTask.Host.Jobs,ScheduledTask.Host.Jobs.Create,ScheduledTask.Host.Jobs.Update,ScheduledTask.Host.Jobs.Delete,"
-            + "ScheduledTask.Admin.Jobs,ScheduledTask.Admin.TaskGroups,ScheduledTask.Admin.TaskGroups.Create,ScheduledTask.Admin.TaskGroups.Update,"
-            + "ScheduledTask.Admin.TaskGroups.Delete,ScheduledTask.Admin.Tasks,ScheduledTask.Admin.Tasks.Create,ScheduledTask.Admin.Tasks.Update,ScheduledTask.Admin.TaskLogs";
+        private static readonly string All = "ScheduledTask." + string.Join(",ScheduledTask.", "Host.Jobs", "Host.Jobs.Create", "Host.Jobs.Update",
+            "Host.Jobs.Delete", "Admin.Jobs", "Admin.TaskGroups", "Admin.TaskGroups.Create", "Admin.TaskGroups.Update", "Admin.TaskGroups.Delete",
+            "Admin.Tasks", "Admin.Tasks.Create", "Admin.Tasks.Update", "Admin.TaskLogs");
         private readonly HttpClient _client = new WebApplicationFactory<Program>()
             .WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:ScheduledTask", "Data Source=" + Path.GetTempFileName())).CreateClient();
 
-        private async Task<string> CallAsync(string route, object body = null, string method = null, int status = 200, string permissions = All)
+        private async Task<string> CallAsync(string route, object body = null, string method = null, int status = 200, string permissions = null)
         {
             var request = new HttpRequestMessage(new HttpMethod(method ?? (body == null ? "GET" : "POST")), "api/scheduled-task/" + route);
             request.Content = body == null ? null : JsonContent.Create(body);
-            request.Headers.TryAddWithoutValidation("Permissions", permissions);
+            request.Headers.Add("Permissions", permissions ?? All);
             var response = await _client.SendAsync(request);
             Assert.Equal(status, (int)response.StatusCode);
             return await response.Content.ReadAsStringAsync();
         }
 
-        private async Task<string> CreateAsync(string route, object body)
+        private static JsonElement Read(string json, string name)
         {
-            return JsonDocument.Parse(await CallAsync(route, body)).RootElement.GetProperty("id").GetString();
+            return JsonDocument.Parse(json).RootElement.GetProperty(name);
         }
 
         private async Task<string> CreateTaskAsync(string url, string cron = "0 0 0 1 1 ?", string groupId = null)
         {
-            var jobId = await CreateAsync("host/jobs", new { name = "job", url });
-            return await CreateAsync("admin/tasks", new { name = "task", jobId, groupId = groupId ?? jobId, cron });
+            var jobId = Read(await CallAsync("host/jobs", new { name = "job", url }), "id").GetString();
+            return Read(await CallAsync("admin/tasks", new { name = "task", jobId, groupId = groupId ?? jobId, cron }), "id").GetString();
         }
 
-        /* Polls until the task has run more than the given number of times, for a minute at most. */
+        /* Polls, for a minute at most, until the task has run more than the given times. */
         private async Task<int> RunsAsync(string taskId, int after = -1)
         {
             for (var tries = 0; ; tries++)
             {
-                var runs = JsonDocument.Parse(await CallAsync($"admin/task-logs/page?TaskId={taskId}")).RootElement.GetProperty("totalCount").GetInt32();
+                var runs = Read(await CallAsync($"admin/task-logs/page?TaskId={taskId}"), "totalCount").GetInt32();
                 if (runs > after || tries == 300)
                 {
                     return runs;
@@ -56,20 +56,20 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         [Fact]
         public async Task HostManagesJobsThatAdminReads()
         {
-            await CreateAsync("host/jobs", new { name = "other", url = "u" });
-            var id = await CreateAsync("host/jobs", new { name = "nightly", url = "u" });
+            await CallAsync("host/jobs", new { name = "other", url = "u" });
+            var id = Read(await CallAsync("host/jobs", new { name = "nightly", url = "u" }), "id");
             await CallAsync($"host/jobs/{id}", new { name = "weekly", url = "v" }, "PUT");
             var job = $"{{\"name\":\"weekly\",\"url\":\"v\",\"id\":\"{id}\"}}";
             Assert.Equal($"{{\"totalCount\":1,\"items\":[{job}]}}", await CallAsync("admin/jobs/page?Name=week"));
-            Assert.Equal(job, await CallAsync($"admin/jobs/{id}"));
+            Assert.Equal(job, await CallAsync($"host/jobs/{id}"));
             await CallAsync($"host/jobs/{id}", null, "DELETE");
-            await CallAsync($"host/jobs/{id}", status: 404);
+            await CallAsync($"admin/jobs/{id}", status: 404);
         }
 
         [Fact]
         public async Task PoliciesAndInputRulesRefuse()
         {
-            await CallAsync("host/jobs/page", status: 401, permissions: null);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _client.GetAsync("api/scheduled-task/host/jobs/page")).StatusCode);
             await CallAsync("host/jobs/page", permissions: "ScheduledTask.Host.Jobs");
             await CallAsync("host/jobs", new { name = "x", url = "u" }, status: 403, permissions: "ScheduledTask.Host.Jobs");
             await CallAsync("host/jobs", new { name = "", url = "u" }, status: 400);
@@ -79,7 +79,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         [Fact]
         public async Task TaskGroupsRoundTripAndListTheirTasks()
         {
-            var id = await CreateAsync("admin/task-groups", new { name = "reports" });
+            var id = Read(await CallAsync("admin/task-groups", new { name = "reports" }), "id").GetString();
             await CallAsync($"admin/task-groups/{id}", new { name = "billing" }, "PUT");
             Assert.Equal($"{{\"totalCount\":1,\"items\":[{{\"name\":\"billing\",\"id\":\"{id}\"}}]}}", await CallAsync("admin/task-groups/page?Name=bill"));
             var taskId = await CreateTaskAsync("u", groupId: id);
