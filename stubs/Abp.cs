@@ -74,10 +74,9 @@ namespace Volo.Abp.AspNetCore.Mvc
         {
         }
 
-        public override async Task<AuthorizationPolicy> GetPolicyAsync(string policyName)
+        public override Task<AuthorizationPolicy> GetPolicyAsync(string policyName)
         {
-            return await base.GetPolicyAsync(policyName).ConfigureAwait(false)
-                ?? new AuthorizationPolicyBuilder().RequireClaim(PermissionsHeaderAuthenticationHandler.SchemeName, policyName).Build();
+            return Task.FromResult(new AuthorizationPolicyBuilder().RequireClaim(PermissionsHeaderAuthenticationHandler.SchemeName, policyName).Build());
         }
     }
 

@@ -36,7 +36,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         }
     }
 
-    public abstract class ScheduledTaskAppService<TEntity, TDto, TPageResponseDto, TCreateResponseDto>
+    public abstract class ScheduledTaskAppService<TEntity, TDto, TPageResponseDto, TCreateResponseDto> : ITransientDependency
         where TEntity : class, TPageResponseDto, new() where TPageResponseDto : TDto where TCreateResponseDto : EntityDto<Guid>, new()
     {
         protected readonly ScheduledTaskDbContext DbContext;
@@ -52,8 +52,11 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 
         protected async Task<PagedResultDto<TPageResponseDto>> GetPageAsync(IQueryable<TEntity> query, PagedResultRequestDto input)
         {
-            var items = await query.Skip(input.SkipCount).Take(input.MaxResultCount).ToListAsync().ConfigureAwait(false);
-            return new PagedResultDto<TPageResponseDto> { TotalCount = await query.LongCountAsync().ConfigureAwait(false), Items = items.ToList<TPageResponseDto>() };
+            return new PagedResultDto<TPageResponseDto>
+            {
+                TotalCount = await query.LongCountAsync().ConfigureAwait(false),
+                Items = await query.Skip(input.SkipCount).Take(input.MaxResultCount).ToListAsync().ConfigureAwait(false)
+            };
         }
 
         /* Adds an entity, or updates the one with the id, from the input's fields of those names. */
@@ -78,7 +81,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
     }
 
     [ExposeServices(typeof(IJobsHostAppService), typeof(IJobsAdminAppService))]
-    public class JobsHostAppService : ScheduledTaskAppService<Jobs, JobsDto, JobsPageResponseDto, JobsCreateResponseDto>, IJobsHostAppService, ITransientDependency
+    public class JobsHostAppService : ScheduledTaskAppService<Jobs, JobsDto, JobsPageResponseDto, JobsCreateResponseDto>, IJobsHostAppService
     {
         public JobsHostAppService(ScheduledTaskDbContext dbContext) : base(dbContext)
         {
@@ -92,7 +95,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         public Task<JobsCreateResponseDto> UpdateAsync(Guid id, JobsUpdateRequestDto input) => SaveAsync(id, input);
     }
 
-    public class TaskGroupsAdminAppService : ScheduledTaskAppService<TaskGroups, TaskGroupsDto, TaskGroupsPageResponseDto, TaskGroupsCreateResponseDto>, ITaskGroupsAdminAppService, ITransientDependency
+    public class TaskGroupsAdminAppService : ScheduledTaskAppService<TaskGroups, TaskGroupsDto, TaskGroupsPageResponseDto, TaskGroupsCreateResponseDto>, ITaskGroupsAdminAppService
     {
         public TaskGroupsAdminAppService(ScheduledTaskDbContext dbContext) : base(dbContext)
         {
@@ -106,7 +109,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         public Task<TaskGroupsCreateResponseDto> UpdateAsync(Guid id, TaskGroupsUpdateRequestDto input) => SaveAsync(id, input);
     }
 
-    public class TasksAdminAppService : ScheduledTaskAppService<Tasks, TasksDto, TasksPageResponseDto, TasksCreateResponseDto>, ITasksAdminAppService, ITransientDependency
+    public class TasksAdminAppService : ScheduledTaskAppService<Tasks, TasksDto, TasksPageResponseDto, TasksCreateResponseDto>, ITasksAdminAppService
     {
         private readonly IHttpClientFactory _httpClientFactory;
         public TasksAdminAppService(ScheduledTaskDbContext dbContext, IHttpClientFactory httpClientFactory) : base(dbContext)
@@ -152,7 +155,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         public Task PauseTaskAsync(Guid id) => SaveAsync(id, new { IsPaused = true });
     }
 
-    public class TaskLogsAdminAppService : ScheduledTaskAppService<TaskLogs, TaskLogsPageResponseDto, TaskLogsPageResponseDto, EntityDto<Guid>>, ITaskLogsAdminAppService, ITransientDependency
+    public class TaskLogsAdminAppService : ScheduledTaskAppService<TaskLogs, TaskLogsPageResponseDto, TaskLogsPageResponseDto, EntityDto<Guid>>, ITaskLogsAdminAppService
     {
         public TaskLogsAdminAppService(ScheduledTaskDbContext dbContext) : base(dbContext)
         {

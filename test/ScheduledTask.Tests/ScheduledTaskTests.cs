@@ -28,36 +28,27 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
             return await response.Content.ReadAsStringAsync();
         }
 
-        private static JsonElement Read(string json, string name)
+        private async Task<string> CreateAsync(string route, object body)
         {
-            return JsonDocument.Parse(json).RootElement.GetProperty(name);
+            return JsonDocument.Parse(await CallAsync(route, body)).RootElement.GetProperty("id").GetString();
         }
 
         private async Task<string> CreateTaskAsync(string url, string cron = "0 0 0 1 1 ?", string groupId = null)
         {
-            var jobId = Read(await CallAsync("host/jobs", new { name = "job", url }), "id").GetString();
-            return Read(await CallAsync("admin/tasks", new { name = "task", jobId, groupId = groupId ?? jobId, cron }), "id").GetString();
+            var jobId = await CreateAsync("host/jobs", new { name = "job", url });
+            return await CreateAsync("admin/tasks", new { name = "task", jobId, groupId = groupId ?? jobId, cron });
         }
 
-        /* Polls, for a minute at most, until the task has run more than the given times. */
-        private async Task<int> RunsAsync(string taskId, int after = -1)
+        private async Task<int> RunsAsync(string taskId)
         {
-            for (var tries = 0; ; tries++)
-            {
-                var runs = Read(await CallAsync($"admin/task-logs/page?TaskId={taskId}"), "totalCount").GetInt32();
-                if (runs > after || tries == 300)
-                {
-                    return runs;
-                }
-                await Task.Delay(200);
-            }
+            return JsonDocument.Parse(await CallAsync($"admin/task-logs/page?TaskId={taskId}")).RootElement.GetProperty("totalCount").GetInt32();
         }
 
         [Fact]
         public async Task HostManagesJobsThatAdminReads()
         {
             await CallAsync("host/jobs", new { name = "other", url = "u" });
-            var id = Read(await CallAsync("host/jobs", new { name = "nightly", url = "u" }), "id");
+            var id = await CreateAsync("host/jobs", new { name = "nightly", url = "u" });
             await CallAsync($"host/jobs/{id}", new { name = "weekly", url = "v" }, "PUT");
             var job = $"{{\"name\":\"weekly\",\"url\":\"v\",\"id\":\"{id}\"}}";
             Assert.Equal($"{{\"totalCount\":1,\"items\":[{job}]}}", await CallAsync("admin/jobs/page?Name=week"));
@@ -79,7 +70,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         [Fact]
         public async Task TaskGroupsRoundTripAndListTheirTasks()
         {
-            var id = Read(await CallAsync("admin/task-groups", new { name = "reports" }), "id").GetString();
+            var id = await CreateAsync("admin/task-groups", new { name = "reports" });
             await CallAsync($"admin/task-groups/{id}", new { name = "billing" }, "PUT");
             Assert.Equal($"{{\"totalCount\":1,\"items\":[{{\"name\":\"billing\",\"id\":\"{id}\"}}]}}", await CallAsync("admin/task-groups/page?Name=bill"));
             var taskId = await CreateTaskAsync("u", groupId: id);
@@ -114,14 +105,22 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         public async Task ScheduleRunsTasksUntilPausedAndAgainOnceResumed()
         {
             var id = await CreateTaskAsync("http://127.0.0.1:1/", "* * * * * ?");
-            Assert.True(await RunsAsync(id, 1) > 1);
+            for (var tries = 0; await RunsAsync(id) < 2; tries++)
+            {
+                Assert.True(tries < 300);
+                await Task.Delay(200);
+            }
             await CallAsync($"admin/tasks/pause/{id}");
             await Task.Delay(1500);
             var paused = await RunsAsync(id);
             await Task.Delay(2500);
             Assert.Equal(paused, await RunsAsync(id));
             await CallAsync($"admin/tasks/resume/{id}");
-            Assert.True(await RunsAsync(id, paused) > paused);
+            for (var tries = 0; await RunsAsync(id) == paused; tries++)
+            {
+                Assert.True(tries < 300);
+                await Task.Delay(200);
+            }
         }
     }
 }
