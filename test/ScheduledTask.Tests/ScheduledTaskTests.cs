@@ -47,32 +47,26 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         [Fact]
         public async Task HostManagesJobsThatAdminReads()
         {
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _client.GetAsync("api/scheduled-task/host/jobs/page")).StatusCode);
+            await CallAsync("host/jobs", new { name = "x", url = "u" }, status: 403, permissions: "ScheduledTask.Host.Jobs");
+            await CallAsync("host/jobs", new { name = "", url = "u" }, status: 400);
             await CallAsync("host/jobs", new { name = "other", url = "u" });
             var id = await CreateAsync("host/jobs", new { name = "nightly", url = "u" });
             await CallAsync($"host/jobs/{id}", new { name = "weekly", url = "v" }, "PUT");
             var job = $"{{\"name\":\"weekly\",\"url\":\"v\",\"id\":\"{id}\"}}";
-            Assert.Equal($"{{\"totalCount\":1,\"items\":[{job}]}}", await CallAsync("admin/jobs/page?Name=week"));
+            Assert.Equal($"{{\"totalCount\":1,\"items\":[{job}]}}", await CallAsync("admin/jobs/page?Name=week", permissions: "ScheduledTask.Admin.Jobs"));
             Assert.Equal(job, await CallAsync($"host/jobs/{id}"));
             await CallAsync($"host/jobs/{id}", null, "DELETE");
             await CallAsync($"admin/jobs/{id}", status: 404);
         }
 
         [Fact]
-        public async Task PoliciesAndInputRulesRefuse()
-        {
-            Assert.Equal(HttpStatusCode.Unauthorized, (await _client.GetAsync("api/scheduled-task/host/jobs/page")).StatusCode);
-            await CallAsync("host/jobs/page", permissions: "ScheduledTask.Host.Jobs");
-            await CallAsync("host/jobs", new { name = "x", url = "u" }, status: 403, permissions: "ScheduledTask.Host.Jobs");
-            await CallAsync("host/jobs", new { name = "", url = "u" }, status: 400);
-            await CallAsync("admin/tasks", new { name = "x", cron = "0 0 0 * *" }, status: 400);
-        }
-
-        [Fact]
-        public async Task TaskGroupsRoundTripAndListTheirTasks()
+        public async Task TaskGroupsListTheirTasks()
         {
             var id = await CreateAsync("admin/task-groups", new { name = "reports" });
             await CallAsync($"admin/task-groups/{id}", new { name = "billing" }, "PUT");
             Assert.Equal($"{{\"totalCount\":1,\"items\":[{{\"name\":\"billing\",\"id\":\"{id}\"}}]}}", await CallAsync("admin/task-groups/page?Name=bill"));
+            await CallAsync("admin/tasks", new { name = "x", cron = "0 0 0 * *" }, status: 400);
             var taskId = await CreateTaskAsync("u", groupId: id);
             await CreateTaskAsync("u");
             Assert.Matches($"\"totalCount\":1,.*\"id\":\"{taskId}\"", await CallAsync($"admin/tasks/page?GroupId={id}"));
@@ -81,28 +75,19 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         }
 
         [Fact]
-        public async Task RunNowLogsTheAnswerOrTheError()
+        public async Task RunNowLogsTheAnswer()
         {
             var server = new HttpListener();
             server.Prefixes.Add("http://127.0.0.1:5071/");
             server.Start();
-            _ = Task.Run(async () =>
-            {
-                while (true)
-                {
-                    (await server.GetContextAsync()).Response.Close();
-                }
-            });
-            foreach (var (url, log) in new[] { ("http://127.0.0.1:5071/", "true,\"message\":\"200 OK\""), ("http://127.0.0.1:1/", "false") })
-            {
-                var taskId = await CreateTaskAsync(url);
-                await CallAsync($"admin/tasks/start/{taskId}");
-                Assert.StartsWith($"{{\"totalCount\":1,\"items\":[{{\"taskId\":\"{taskId}\",\"isSuccess\":{log}", await CallAsync($"admin/task-logs/page?TaskId={taskId}"));
-            }
+            _ = Task.Run(async () => (await server.GetContextAsync()).Response.Close());
+            var id = await CreateTaskAsync("http://127.0.0.1:5071/");
+            await CallAsync($"admin/tasks/start/{id}");
+            Assert.StartsWith($"{{\"totalCount\":1,\"items\":[{{\"taskId\":\"{id}\",\"isSuccess\":true,\"message\":\"200 OK\"", await CallAsync($"admin/task-logs/page?TaskId={id}"));
         }
 
         [Fact]
-        public async Task ScheduleRunsTasksUntilPausedAndAgainOnceResumed()
+        public async Task ScheduleRunsTasksUntilPausedAndAgainOnceResumedLoggingFailures()
         {
             var id = await CreateTaskAsync("http://127.0.0.1:1/", "* * * * * ?");
             for (var tries = 0; await RunsAsync(id) < 2; tries++)
@@ -110,6 +95,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
                 Assert.True(tries < 300);
                 await Task.Delay(200);
             }
+            Assert.Contains("\"isSuccess\":false", await CallAsync($"admin/task-logs/page?TaskId={id}"));
             await CallAsync($"admin/tasks/pause/{id}");
             await Task.Delay(1500);
             var paused = await RunsAsync(id);
