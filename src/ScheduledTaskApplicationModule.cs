@@ -12,7 +12,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
-            context.Services.AddDbContext<ScheduledTaskDbContext>((services, options) => options.UseSqlite(services.GetRequiredService<IConfiguration>().GetConnectionString("ScheduledTask")));
+            context.Services.AddSqlite<ScheduledTaskDbContext>(context.Services.GetConfiguration().GetConnectionString("ScheduledTask"));
             context.Services.AddHttpClient();
             context.Services.AddHostedService<TaskScheduleWorker>();
         }

@@ -61,44 +61,40 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         }
 
         [Fact]
-        public async Task TaskGroupsListTheirTasks()
+        public async Task TaskGroupsListTheirTasksWhoseFailedRunsAreLogged()
         {
             var id = await CreateAsync("admin/task-groups", new { name = "reports" });
             await CallAsync($"admin/task-groups/{id}", new { name = "billing" }, "PUT");
             Assert.Equal($"{{\"totalCount\":1,\"items\":[{{\"name\":\"billing\",\"id\":\"{id}\"}}]}}", await CallAsync("admin/task-groups/page?Name=bill"));
             await CallAsync("admin/tasks", new { name = "x", cron = "0 0 0 * *" }, status: 400);
-            var taskId = await CreateTaskAsync("u", groupId: id);
+            var taskId = await CreateTaskAsync("http://127.0.0.1:1/", groupId: id);
             await CreateTaskAsync("u");
             Assert.Matches($"\"totalCount\":1,.*\"id\":\"{taskId}\"", await CallAsync($"admin/tasks/page?GroupId={id}"));
+            await CallAsync($"admin/tasks/start/{taskId}");
+            Assert.Contains("\"isSuccess\":false", await CallAsync($"admin/task-logs/page?TaskId={taskId}"));
             await CallAsync($"admin/task-groups/{id}", null, "DELETE");
             await CallAsync($"admin/task-groups/{id}", status: 404);
         }
 
         [Fact]
-        public async Task RunNowLogsTheAnswer()
+        public async Task TasksRunNowAndOnScheduleUntilPaused()
         {
             var server = new HttpListener();
             server.Prefixes.Add("http://127.0.0.1:5071/");
             server.Start();
-            _ = Task.Run(async () => (await server.GetContextAsync()).Response.Close());
-            var id = await CreateTaskAsync("http://127.0.0.1:5071/");
-            await CallAsync($"admin/tasks/start/{id}");
-            Assert.StartsWith($"{{\"totalCount\":1,\"items\":[{{\"taskId\":\"{id}\",\"isSuccess\":true,\"message\":\"200 OK\"", await CallAsync($"admin/task-logs/page?TaskId={id}"));
-        }
-
-        [Fact]
-        public async Task ScheduleRunsTasksUntilPausedAndAgainOnceResumedLoggingFailures()
-        {
-            var id = await CreateTaskAsync("http://127.0.0.1:1/", "* * * * * ?");
-            for (var tries = 0; await RunsAsync(id) < 2; tries++)
+            _ = Task.Run(async () =>
             {
-                Assert.True(tries < 300);
-                await Task.Delay(200);
-            }
-            Assert.Contains("\"isSuccess\":false", await CallAsync($"admin/task-logs/page?TaskId={id}"));
+                while (true)
+                {
+                    (await server.GetContextAsync()).Response.Close();
+                }
+            });
+            var id = await CreateTaskAsync("http://127.0.0.1:5071/", "* * * * * ?");
             await CallAsync($"admin/tasks/pause/{id}");
             await Task.Delay(1500);
-            var paused = await RunsAsync(id);
+            var paused = await RunsAsync(id) + 1;
+            await CallAsync($"admin/tasks/start/{id}");
+            Assert.StartsWith($"{{\"totalCount\":{paused},\"items\":[{{\"taskId\":\"{id}\",\"isSuccess\":true,\"message\":\"200 OK\"", await CallAsync($"admin/task-logs/page?TaskId={id}"));
             await Task.Delay(2500);
             Assert.Equal(paused, await RunsAsync(id));
             await CallAsync($"admin/tasks/resume/{id}");
