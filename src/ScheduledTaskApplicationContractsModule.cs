@@ -8,10 +8,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
-            Configure<AbpLocalizationOptions>(options =>
-            {
-                options.Resources.Add<ScheduledTaskResource>();
-            });
+            Configure<AbpLocalizationOptions>(options => options.Resources.Add<ScheduledTaskResource>());
         }
     }
 }

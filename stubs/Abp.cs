@@ -28,7 +28,6 @@ namespace Volo.Abp.AspNetCore.Mvc
         protected Type LocalizationResource { get; set; }
     }
 
-    /* Reads POST and PUT complex parameters from the body; answers 400 for bad input, 404 for no entity. */
     public class AbpAspNetCoreMvcModule : AbpModule, IActionModelConvention, IAsyncActionFilter
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
@@ -80,7 +79,6 @@ namespace Volo.Abp.AspNetCore.Mvc
         }
     }
 
-    /* The sign-in server's stand-in: the header names the caller's permissions. */
     public class PermissionsHeaderAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
     {
         public const string SchemeName = "Permissions";
@@ -96,7 +94,7 @@ namespace Volo.Abp.AspNetCore.Mvc
             {
                 return Task.FromResult(AuthenticateResult.NoResult());
             }
-            var identity = new ClaimsIdentity(permissions.ToString().Split(',').Select(p => new Claim(SchemeName, p.Trim())), SchemeName);
+            var identity = new ClaimsIdentity(permissions.ToString().Split(',').Select(p => new Claim(SchemeName, p)), SchemeName);
             return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), SchemeName)));
         }
     }

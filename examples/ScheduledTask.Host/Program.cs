@@ -9,8 +9,6 @@ var builder = WebApplication.CreateBuilder(args);
 var application = builder.Services.AddApplication<ScheduledTaskHostModule>();
 var app = builder.Build();
 application.Initialize(app.Services);
-app.UseAuthentication();
-app.UseAuthorization();
 app.MapControllers();
 app.Run();
 
@@ -21,8 +19,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
-            context.Services.AddAuthentication(PermissionsHeaderAuthenticationHandler.SchemeName)
-                .AddScheme<AuthenticationSchemeOptions, PermissionsHeaderAuthenticationHandler>(PermissionsHeaderAuthenticationHandler.SchemeName, null);
+            context.Services.AddAuthentication("Permissions").AddScheme<AuthenticationSchemeOptions, PermissionsHeaderAuthenticationHandler>("Permissions", null);
         }
     }
 }

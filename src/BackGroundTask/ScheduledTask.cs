@@ -160,7 +160,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 
     public class JobsPageResponseDto : JobsDto { }
 
-    /* An entity has its DTOs' fields, so a read hands it on as its DTO. */
+    /* An entity is its page DTO, so a read hands it on as is. */
     public class Jobs : JobsPageResponseDto { }
 
     public class TaskGroups : TaskGroupsPageResponseDto { }
@@ -280,11 +280,9 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
             try
             {
                 var job = await GetAsync<Jobs>(task.JobId).ConfigureAwait(false);
-                using (var response = await _httpClientFactory.CreateClient().GetAsync(job.Url).ConfigureAwait(false))
-                {
-                    log.IsSuccess = response.IsSuccessStatusCode;
-                    log.Message = $"{(int)response.StatusCode} {response.ReasonPhrase}";
-                }
+                var response = await _httpClientFactory.CreateClient().GetAsync(job.Url).ConfigureAwait(false);
+                log.IsSuccess = response.IsSuccessStatusCode;
+                log.Message = $"{(int)response.StatusCode} {response.ReasonPhrase}";
             }
             catch (Exception exception)
             {
@@ -321,7 +319,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
-            for (var lastCheck = DateTime.UtcNow; !stoppingToken.IsCancellationRequested;)
+            for (var lastCheck = DateTime.UtcNow; ;)
             {
                 await Task.Delay(1000, stoppingToken).ConfigureAwait(false);
                 var now = DateTime.UtcNow;

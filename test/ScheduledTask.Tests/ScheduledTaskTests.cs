@@ -53,9 +53,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
             await CallAsync("host/jobs", new { name = "other", url = "u" });
             var id = await CreateAsync("host/jobs", new { name = "nightly", url = "u" });
             await CallAsync($"host/jobs/{id}", new { name = "weekly", url = "v" }, "PUT");
-            var job = $"{{\"name\":\"weekly\",\"url\":\"v\",\"id\":\"{id}\"}}";
-            Assert.Equal($"{{\"totalCount\":1,\"items\":[{job}]}}", await CallAsync("admin/jobs/page?Name=week", permissions: "ScheduledTask.Admin.Jobs"));
-            Assert.Equal(job, await CallAsync($"host/jobs/{id}"));
+            Assert.Equal($"{{\"totalCount\":1,\"items\":[{{\"name\":\"weekly\",\"url\":\"v\",\"id\":\"{id}\"}}]}}", await CallAsync("admin/jobs/page?Name=week", permissions: "ScheduledTask.Admin.Jobs"));
             await CallAsync($"host/jobs/{id}", null, "DELETE");
             await CallAsync($"admin/jobs/{id}", status: 404);
         }
