@@ -19,10 +19,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask
 
         public override void OnApplicationInitialization(ApplicationInitializationContext context)
         {
-            using (var scope = context.ServiceProvider.CreateScope())
-            {
-                scope.ServiceProvider.GetRequiredService<ScheduledTaskDbContext>().Database.EnsureCreated();
-            }
+            using var scope = context.ServiceProvider.CreateScope();
+            scope.ServiceProvider.GetRequiredService<ScheduledTaskDbContext>().Database.EnsureCreated();
         }
     }
 }

@@ -98,10 +98,7 @@ namespace Volo.Abp.AspNetCore.Mvc
             return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), SchemeName)));
         }
     }
-}
 
-namespace Microsoft.Extensions.DependencyInjection
-{
     public static class AbpMvcBuilderExtensions
     {
         public static void AddApplicationPartIfNotExists(this IMvcBuilder mvcBuilder, Assembly assembly)

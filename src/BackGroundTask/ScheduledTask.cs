@@ -325,17 +325,12 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
                 var now = DateTime.UtcNow;
                 using (var scope = _serviceScopeFactory.CreateScope())
                 {
+                    // The scope's one DbContext tracks these tasks, so a run finds each even if deleted meanwhile.
                     foreach (var task in await scope.ServiceProvider.GetRequiredService<ScheduledTaskDbContext>().Tasks.Where(t => !t.IsPaused).ToListAsync().ConfigureAwait(false))
                     {
-                        try
+                        if (CronExpression.Parse(task.Cron, CronFormat.IncludeSeconds).GetNextOccurrence(lastCheck) <= now)
                         {
-                            if (CronExpression.Parse(task.Cron, CronFormat.IncludeSeconds).GetNextOccurrence(lastCheck) <= now)
-                            {
-                                await scope.ServiceProvider.GetRequiredService<ITasksAdminAppService>().ExecuteJobAsync(task.Id).ConfigureAwait(false);
-                            }
-                        }
-                        catch (EntityNotFoundException)
-                        {
+                            await scope.ServiceProvider.GetRequiredService<ITasksAdminAppService>().ExecuteJobAsync(task.Id).ConfigureAwait(false);
                         }
                     }
                 }
