@@ -325,7 +325,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
                 var now = DateTime.UtcNow;
                 using (var scope = _serviceScopeFactory.CreateScope())
                 {
-                    // The scope's one DbContext tracks these tasks, so a run finds each even if deleted meanwhile.
+                    // Tracked by the scope's DbContext, a task deleted meanwhile still runs instead of throwing.
                     foreach (var task in await scope.ServiceProvider.GetRequiredService<ScheduledTaskDbContext>().Tasks.Where(t => !t.IsPaused).ToListAsync().ConfigureAwait(false))
                     {
                         if (CronExpression.Parse(task.Cron, CronFormat.IncludeSeconds).GetNextOccurrence(lastCheck) <= now)

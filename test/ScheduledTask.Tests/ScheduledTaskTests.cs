@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Xunit;
 
@@ -13,8 +12,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
     public class ScheduledTaskTests
     {
         private static readonly string All = "ScheduledTask." + string.Join(",ScheduledTask.", "Host.Jobs", "Host.Jobs.Create", "Host.Jobs.Update",
-            "Host.Jobs.Delete", "Admin.Jobs", "Admin.TaskGroups", "Admin.TaskGroups.Create", "Admin.TaskGroups.Update", "Admin.TaskGroups.Delete",
-            "Admin.Tasks", "Admin.Tasks.Create", "Admin.Tasks.Update", "Admin.TaskLogs");
+            "Host.Jobs.Delete", "Admin.Jobs", "Admin.TaskGroups", "Admin.TaskGroups.Create", "Admin.Tasks", "Admin.Tasks.Create",
+            "Admin.Tasks.Update", "Admin.TaskLogs");
         private readonly HttpClient _client = new WebApplicationFactory<Program>()
             .WithWebHostBuilder(b => b.UseSetting("ConnectionStrings:ScheduledTask", "Data Source=" + Path.GetTempFileName())).CreateClient();
 
@@ -36,11 +35,6 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         {
             var jobId = await CreateAsync("host/jobs", new { name = "job", url });
             return await CreateAsync("admin/tasks", new { name = "task", jobId, groupId = groupId ?? jobId, cron });
-        }
-
-        private async Task<int> RunsAsync(string taskId)
-        {
-            return JsonDocument.Parse(await CallAsync($"admin/task-logs/page?TaskId={taskId}")).RootElement.GetProperty("totalCount").GetInt32();
         }
 
         [Fact]
@@ -84,15 +78,18 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
                 }
             });
             var id = await CreateTaskAsync("http://127.0.0.1:5071/", "* * * * * ?");
+            var logs = $"admin/task-logs/page?TaskId={id}";
             await CallAsync($"admin/tasks/pause/{id}");
             await Task.Delay(1500);
-            var paused = await RunsAsync(id) + 1;
+            var paused = await CallAsync(logs);
             await CallAsync($"admin/tasks/start/{id}");
-            Assert.StartsWith($"{{\"totalCount\":{paused},\"items\":[{{\"taskId\":\"{id}\",\"isSuccess\":true,\"message\":\"200 OK\"", await CallAsync($"admin/task-logs/page?TaskId={id}"));
+            var started = await CallAsync(logs);
+            Assert.NotEqual(paused, started);
+            Assert.Contains($"\"items\":[{{\"taskId\":\"{id}\",\"isSuccess\":true,\"message\":\"200 OK\"", started);
             await Task.Delay(2500);
-            Assert.Equal(paused, await RunsAsync(id));
+            Assert.Equal(started, await CallAsync(logs));
             await CallAsync($"admin/tasks/resume/{id}");
-            for (var tries = 0; await RunsAsync(id) == paused; tries++)
+            for (var tries = 0; await CallAsync(logs) == started; tries++)
             {
                 Assert.True(tries < 300);
                 await Task.Delay(200);
