@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Net.Http;
@@ -70,21 +69,22 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
 
     public class TasksPageResponseDto : TasksDto { }
 
-    public class TasksCreateRequestDto : IValidatableObject
+    public class TasksCreateRequestDto
     {
         [Required]
         public string Name { get; set; }
         public Guid JobId { get; set; }
         public Guid GroupId { get; set; }
-        [Required]
+        [Cron]
         public string Cron { get; set; }
+    }
 
-        public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
+    /* Six fields, seconds first, as Cronos reads them. */
+    public class CronAttribute : ValidationAttribute
+    {
+        public override bool IsValid(object value)
         {
-            if (!CronExpression.TryParse(Cron, CronFormat.IncludeSeconds, out _))
-            {
-                yield return new ValidationResult("Invalid cron expression.", new[] { nameof(Cron) });
-            }
+            return value is string cron && CronExpression.TryParse(cron, CronFormat.IncludeSeconds, out _);
         }
     }
 
@@ -233,7 +233,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         }
 
         public Task<PagedResultDto<JobsPageResponseDto>> GetPageAsync(JobsPageRequestDto input) =>
-            GetPageAsync(DbContext.Jobs.Where(j => input.Name == null || j.Name.Contains(input.Name)), input);
+            GetPageAsync(DbContext.Jobs.Where(j => input.Name == null || j.Name.Contains(input.Name)).OrderBy(j => j.Name), input);
 
         public Task<JobsCreateResponseDto> InsertAsync(JobsCreateRequestDto input) => SaveAsync(null, input);
 
@@ -247,7 +247,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         }
 
         public Task<PagedResultDto<TaskGroupsPageResponseDto>> GetPageAsync(TaskGroupsPageRequestDto input) =>
-            GetPageAsync(DbContext.TaskGroups.Where(g => input.Name == null || g.Name.Contains(input.Name)), input);
+            GetPageAsync(DbContext.TaskGroups.Where(g => input.Name == null || g.Name.Contains(input.Name)).OrderBy(g => g.Name), input);
 
         public Task<TaskGroupsCreateResponseDto> InsertAsync(TaskGroupsCreateRequestDto input) => SaveAsync(null, input);
 
@@ -263,7 +263,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         }
 
         public Task<PagedResultDto<TasksPageResponseDto>> GetTaskPageAsync(TasksPageRequestDto input) =>
-            GetPageAsync(DbContext.Tasks.Where(t => input.GroupId == null || t.GroupId == input.GroupId), input);
+            GetPageAsync(DbContext.Tasks.Where(t => input.GroupId == null || t.GroupId == input.GroupId).OrderBy(t => t.Name), input);
 
         public Task<TasksDto> GetTaskAsync(Guid id) => SelectAsync(id);
 
