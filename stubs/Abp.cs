@@ -90,11 +90,12 @@ namespace Volo.Abp.AspNetCore.Mvc
 
         protected override Task<AuthenticateResult> HandleAuthenticateAsync()
         {
-            if (!Request.Headers.TryGetValue(SchemeName, out var permissions))
+            var permissions = Request.Headers[SchemeName].ToString();
+            if (permissions.Length == 0)
             {
                 return Task.FromResult(AuthenticateResult.NoResult());
             }
-            var identity = new ClaimsIdentity(permissions.ToString().Split(',').Select(p => new Claim(SchemeName, p)), SchemeName);
+            var identity = new ClaimsIdentity(permissions.Split(',').Select(p => new Claim(SchemeName, p)), SchemeName);
             return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), SchemeName)));
         }
     }

@@ -40,7 +40,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         [Fact]
         public async Task HostManagesJobsThatAdminReads()
         {
-            Assert.Equal(HttpStatusCode.Unauthorized, (await _client.GetAsync("api/scheduled-task/host/jobs/page")).StatusCode);
+            await CallAsync("host/jobs/page", status: 401, permissions: "");
             await CallAsync("host/jobs", new { name = "x", url = "u" }, status: 403, permissions: "ScheduledTask.Host.Jobs");
             await CallAsync("host/jobs", new { name = "other", url = "u" });
             var id = await CreateAsync("host/jobs", new { name = "nightly", url = "u" });
@@ -58,15 +58,21 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
             Assert.Equal($"{{\"totalCount\":1,\"items\":[{{\"name\":\"billing\",\"id\":\"{id}\"}}]}}", await CallAsync("admin/task-groups/page?Name=bill"));
             await CallAsync("admin/tasks", new { name = "x", cron = "0 0 0 * *" }, status: 400);
             var taskId = await CreateTaskAsync("http://127.0.0.1:1/", groupId: id);
-            await CreateTaskAsync("u");
+            var otherId = await CreateTaskAsync("u");
             Assert.Matches($"\"totalCount\":1,.*\"id\":\"{taskId}\"", await CallAsync($"admin/tasks/page?GroupId={id}"));
             await CallAsync($"admin/tasks/start/{taskId}");
-            Assert.Contains("\"isSuccess\":false", await CallAsync($"admin/task-logs/page?TaskId={taskId}"));
+            await CallAsync($"admin/tasks/start/{otherId}");
+            Assert.StartsWith($"{{\"totalCount\":1,\"items\":[{{\"taskId\":\"{taskId}\",\"isSuccess\":false", await CallAsync($"admin/task-logs/page?TaskId={taskId}"));
         }
 
         [Fact]
-        public async Task TasksRunNowAndOnScheduleUntilPaused()
+        public async Task TasksRunNowAndOnScheduleUntilPausedNewestLogFirst()
         {
+            var id = await CreateTaskAsync("http://127.0.0.1:5071/", "* * * * * ?");
+            var logs = $"admin/task-logs/page?TaskId={id}";
+            await CallAsync($"admin/tasks/pause/{id}");
+            await CallAsync($"admin/tasks/start/{id}");
+            await Task.Delay(1500);
             var server = new HttpListener();
             server.Prefixes.Add("http://127.0.0.1:5071/");
             server.Start();
@@ -77,14 +83,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
                     (await server.GetContextAsync()).Response.Close();
                 }
             });
-            var id = await CreateTaskAsync("http://127.0.0.1:5071/", "* * * * * ?");
-            var logs = $"admin/task-logs/page?TaskId={id}";
-            await CallAsync($"admin/tasks/pause/{id}");
-            await Task.Delay(1500);
-            var paused = await CallAsync(logs);
             await CallAsync($"admin/tasks/start/{id}");
             var started = await CallAsync(logs);
-            Assert.NotEqual(paused, started);
             Assert.Contains($"\"items\":[{{\"taskId\":\"{id}\",\"isSuccess\":true,\"message\":\"200 OK\"", started);
             await Task.Delay(2500);
             Assert.Equal(started, await CallAsync(logs));
