@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using QuaviNia.TaldeTia.ScheduledTask.BackGroundTask;
 using Volo.Abp;
@@ -11,7 +10,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
-            context.Services.AddSqlite<ScheduledTaskDbContext>(context.Services.GetConfiguration().GetConnectionString("ScheduledTask"));
+            context.Services.AddSqlite<ScheduledTaskDbContext>(context.Services.GetConfiguration()["ConnectionStrings:ScheduledTask"]);
             context.Services.AddHttpClient();
             context.Services.AddHostedService<TaskScheduleWorker>();
         }

@@ -79,7 +79,6 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask.Admin.Dtos
         public string Cron { get; set; }
     }
 
-    /* Six fields, seconds first, as Cronos reads them. */
     public class CronAttribute : ValidationAttribute
     {
         public override bool IsValid(object value)
@@ -256,10 +255,10 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
 
     public class TasksAdminAppService : ScheduledTaskAppService<Tasks, TasksDto, TasksPageResponseDto, TasksCreateResponseDto>, ITasksAdminAppService
     {
-        private readonly IHttpClientFactory _httpClientFactory;
-        public TasksAdminAppService(ScheduledTaskDbContext dbContext, IHttpClientFactory httpClientFactory) : base(dbContext)
+        private readonly HttpClient _httpClient;
+        public TasksAdminAppService(ScheduledTaskDbContext dbContext, HttpClient httpClient) : base(dbContext)
         {
-            _httpClientFactory = httpClientFactory;
+            _httpClient = httpClient;
         }
 
         public Task<PagedResultDto<TasksPageResponseDto>> GetTaskPageAsync(TasksPageRequestDto input) =>
@@ -276,11 +275,11 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         public async Task ExecuteJobAsync(Guid id)
         {
             var task = await GetAsync<Tasks>(id).ConfigureAwait(false);
-            var log = new TaskLogs { TaskId = id };
+            var log = new TaskLogs { TaskId = id, CreationTime = DateTime.UtcNow };
             try
             {
                 var job = await GetAsync<Jobs>(task.JobId).ConfigureAwait(false);
-                var response = await _httpClientFactory.CreateClient().GetAsync(job.Url).ConfigureAwait(false);
+                var response = await _httpClient.GetAsync(job.Url).ConfigureAwait(false);
                 log.IsSuccess = response.IsSuccessStatusCode;
                 log.Message = $"{(int)response.StatusCode} {response.ReasonPhrase}";
             }
@@ -288,8 +287,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
             {
                 log.Message = exception.Message;
             }
-            log.CreationTime = DateTime.UtcNow;
-            DbContext.TaskLogs.Add(log);
+            DbContext.Add(log);
             await DbContext.SaveChangesAsync().ConfigureAwait(false);
         }
 
