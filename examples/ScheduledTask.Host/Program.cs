@@ -9,6 +9,8 @@ var builder = WebApplication.CreateBuilder(args);
 var application = builder.Services.AddApplication<ScheduledTaskHostModule>();
 var app = builder.Build();
 application.Initialize(app.Services);
+app.UseAuthentication();
+app.UseAuthorization();
 app.MapControllers();
 app.Run();
 
