@@ -79,7 +79,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         /// </summary>
         /// <returns></returns>
         [Authorize("ScheduledTask.Admin.Tasks.Update")]
-        [HttpGet("start/{id}")]
+        [HttpPost("start/{id}")]
         public async Task ExecuteJobAsync(Guid id)
         {
             await _tasksAdminAppService.ExecuteJobAsync(id).ConfigureAwait(false);
@@ -89,7 +89,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         /// </summary>
         /// <returns></returns>
         [Authorize("ScheduledTask.Admin.Tasks.Update")]
-        [HttpGet("resume/{id}")]
+        [HttpPost("resume/{id}")]
         public async Task ResumeTaskAsync(Guid id)
         {
             await _tasksAdminAppService.ResumeTaskAsync(id).ConfigureAwait(false);
@@ -99,7 +99,7 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
         /// </summary>
         /// <returns></returns>
         [Authorize("ScheduledTask.Admin.Tasks.Update")]
-        [HttpGet("pause/{id}")]
+        [HttpPost("pause/{id}")]
         public async Task PauseTaskAsync(Guid id)
         {
             await _tasksAdminAppService.PauseTaskAsync(id).ConfigureAwait(false);
