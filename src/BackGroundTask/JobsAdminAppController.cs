@@ -17,13 +17,13 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
     [Area("ScheduledTask")]
     [Authorize("ScheduledTask.Admin.Jobs")]
     [Route("api/scheduled-task/admin/jobs")]
-    public class JobsAdmintAppController : ScheduledTaskController
+    public class JobsAdminAppController : ScheduledTaskController
     {
         private readonly IJobsAdminAppService _jobsAdminAppService;
         /// <summary>
         /// The parameter name says host, but the service injected is the admin one.
         /// </summary>
-        public JobsAdmintAppController(IJobsAdminAppService jobsHostAppService)
+        public JobsAdminAppController(IJobsAdminAppService jobsHostAppService)
         {
             _jobsAdminAppService = jobsHostAppService;
         }
