@@ -20,12 +20,9 @@ namespace QuaviNia.TaldeTia.ScheduledTask.BackGroundTask
     public class JobsAdminAppController : ScheduledTaskController
     {
         private readonly IJobsAdminAppService _jobsAdminAppService;
-        /// <summary>
-        /// The parameter name says host, but the service injected is the admin one.
-        /// </summary>
-        public JobsAdminAppController(IJobsAdminAppService jobsHostAppService)
+        public JobsAdminAppController(IJobsAdminAppService jobsAdminAppService)
         {
-            _jobsAdminAppService = jobsHostAppService;
+            _jobsAdminAppService = jobsAdminAppService;
         }
 
         /// <summary>
