@@ -21,7 +21,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
-            context.Services.AddAuthentication("Permissions").AddScheme<AuthenticationSchemeOptions, PermissionsHeaderAuthenticationHandler>("Permissions", null);
+            context.Services.AddAuthentication(PermissionsHeaderAuthenticationHandler.SchemeName)
+                .AddScheme<AuthenticationSchemeOptions, PermissionsHeaderAuthenticationHandler>(PermissionsHeaderAuthenticationHandler.SchemeName, null);
         }
     }
 }
