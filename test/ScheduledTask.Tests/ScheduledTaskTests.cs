@@ -60,8 +60,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
             var taskId = await CreateTaskAsync("http://127.0.0.1:1/", groupId: id);
             var otherId = await CreateTaskAsync("u");
             Assert.Matches($"\"totalCount\":1,.*\"id\":\"{taskId}\"", await CallAsync($"admin/tasks/page?GroupId={id}"));
-            await CallAsync($"admin/tasks/start/{taskId}", "");
-            await CallAsync($"admin/tasks/start/{otherId}", "");
+            await CallAsync($"admin/tasks/start/{taskId}", null, "POST");
+            await CallAsync($"admin/tasks/start/{otherId}", null, "POST");
             Assert.StartsWith($"{{\"totalCount\":1,\"items\":[{{\"taskId\":\"{taskId}\",\"isSuccess\":false", await CallAsync($"admin/task-logs/page?TaskId={taskId}"));
         }
 
@@ -70,8 +70,8 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
         {
             var id = await CreateTaskAsync("http://127.0.0.1:5071/", "* * * * * ?");
             var logs = $"admin/task-logs/page?TaskId={id}";
-            await CallAsync($"admin/tasks/pause/{id}", "");
-            await CallAsync($"admin/tasks/start/{id}", "");
+            await CallAsync($"admin/tasks/pause/{id}", null, "POST");
+            await CallAsync($"admin/tasks/start/{id}", null, "POST");
             await Task.Delay(1500);
             var server = new HttpListener();
             server.Prefixes.Add("http://127.0.0.1:5071/");
@@ -83,12 +83,12 @@ namespace QuaviNia.TaldeTia.ScheduledTask.Tests
                     (await server.GetContextAsync()).Response.Close();
                 }
             });
-            await CallAsync($"admin/tasks/start/{id}", "");
+            await CallAsync($"admin/tasks/start/{id}", null, "POST");
             var started = await CallAsync(logs);
             Assert.Contains($"\"items\":[{{\"taskId\":\"{id}\",\"isSuccess\":true,\"message\":\"200 OK\"", started);
             await Task.Delay(2500);
             Assert.Equal(started, await CallAsync(logs));
-            await CallAsync($"admin/tasks/resume/{id}", "");
+            await CallAsync($"admin/tasks/resume/{id}", null, "POST");
             for (var tries = 0; await CallAsync(logs) == started; tries++)
             {
                 Assert.True(tries < 300);
